@@ -1,0 +1,9 @@
+namespace Lutas.GUI
+{
+    public enum TextHorizontalAlignment
+    {
+        Left,
+        Right,
+        Center,
+    }
+}

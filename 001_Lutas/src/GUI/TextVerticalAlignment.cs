@@ -1,0 +1,9 @@
+namespace Lutas.GUI
+{
+    public enum TextVerticalAlignment
+    {
+        Top,
+        Bottom,
+        Center,
+    }
+}
