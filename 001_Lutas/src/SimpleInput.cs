@@ -17,7 +17,10 @@ namespace Lutas
         /// <summary>
         /// 按键。所有操作都应当通过这里的按键来对应完成。
         /// </summary>
-        public enum KeyAction { Continue, Back, Next, Previous, Up, Down, Left, Right, TriggerLeft, TriggerRight, A, B, X, Y, Pause };
+        public enum KeyAction { Continue, Back, Next, Previous, Up, Down, Left, Right, TriggerLeft, TriggerRight, A, B, X, Y, Pause, MainMenu, Restart, Purchase, BuyWithStart,
+            Action = Continue, Advance = Continue, Select = Continue, Confirm = Continue, MenuConfirm = Continue, AcceptMenu = Continue, Fire = Continue, HitBall = Continue, Enter = Continue, Yes = Continue,
+            Cancel = Back, MenuBack = Back, No = Back, MoveUp = Up, MenuUp = Up, MoveDown = Down, MenuDown = Down, C = Down, MoveLeft = Left, GestureLeft = Left, MoveRight = Right, GestureRight = Right,
+            BackScreen = Previous, NextScreen = Next };
 
         private class KeyPress
         {
@@ -163,6 +166,10 @@ namespace Lutas
             dictKeyPresses.Add((int)KeyAction.X, new KeyPress());
             dictKeyPresses.Add((int)KeyAction.Y, new KeyPress());
             dictKeyPresses.Add((int)KeyAction.Pause, new KeyPress());
+            dictKeyPresses.Add((int)KeyAction.MainMenu, new KeyPress());
+            dictKeyPresses.Add((int)KeyAction.Restart, new KeyPress());
+            dictKeyPresses.Add((int)KeyAction.Purchase, new KeyPress());
+            dictKeyPresses.Add((int)KeyAction.BuyWithStart, new KeyPress());
 
             dictKeyPresses[(int)KeyAction.Continue].button1 = Buttons.A;
             dictKeyPresses[(int)KeyAction.Continue].button2 = Buttons.Start;
@@ -207,6 +214,11 @@ namespace Lutas
 
             dictKeyPresses[(int)KeyAction.Pause].button1 = Buttons.Start;
             dictKeyPresses[(int)KeyAction.Pause].button2 = Buttons.Start;
+
+            dictKeyPresses[(int)KeyAction.MainMenu].button1 = dictKeyPresses[(int)KeyAction.MainMenu].button2 = Buttons.Y;
+            dictKeyPresses[(int)KeyAction.Restart].button1 = dictKeyPresses[(int)KeyAction.Restart].button2 = Buttons.X;
+            dictKeyPresses[(int)KeyAction.Purchase].button1 = dictKeyPresses[(int)KeyAction.Purchase].button2 = Buttons.X;
+            dictKeyPresses[(int)KeyAction.BuyWithStart].button1 = dictKeyPresses[(int)KeyAction.BuyWithStart].button2 = Buttons.Start;
             
             dictKeyPresses[(int)KeyAction.Continue].key = Keys.Space;
             dictKeyPresses[(int)KeyAction.Back].key = Keys.Escape;
@@ -223,6 +235,10 @@ namespace Lutas
             dictKeyPresses[(int)KeyAction.X].key = Keys.J;
             dictKeyPresses[(int)KeyAction.Y].key = Keys.I;
             dictKeyPresses[(int)KeyAction.Pause].key = Keys.P;
+            dictKeyPresses[(int)KeyAction.MainMenu].key = Keys.H;
+            dictKeyPresses[(int)KeyAction.Restart].key = Keys.R;
+            dictKeyPresses[(int)KeyAction.Purchase].key = Keys.B;
+            dictKeyPresses[(int)KeyAction.BuyWithStart].key = Keys.B;
 
             base.Initialize();
         }

@@ -1,4 +1,3 @@
-using Camera;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
@@ -95,7 +94,7 @@ namespace PenaltyShootout
             base.Update(gameTime);
         }
 
-        public void Draw(Camera.Camera camera)
+        public void Draw(Camera camera)
         {
             if (alpha == 0.0f)
                 return;

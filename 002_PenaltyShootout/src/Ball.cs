@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Camera;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using JigLibX.Collision;
@@ -9,7 +8,7 @@ using Lutas.Extensions;
 
 namespace PenaltyShootout
 {
-    public class Ball : DrawableGameComponent, IFollowCamera
+    public class Ball : DrawableGameComponent, Camera.IFollowCamera
     {
         public const float HeightOnGround = 0.17f;
         private const float friction = 10f;
@@ -19,7 +18,7 @@ namespace PenaltyShootout
 
         private Model ball;
         private Matrix[] modelTransforms;
-        private Camera.Camera cam;
+        private Camera cam;
 
         private Matrix world;
         private BallController controller;
@@ -67,7 +66,7 @@ namespace PenaltyShootout
             return ShootingPosition() - new Vector3(0.5394103f, 0.007478485f, -1.590401f);
         }
 
-        public Ball(Game game, Camera.Camera camera)
+        public Ball(Game game, Camera camera)
             : base(game)
         {
             cam = camera;
@@ -252,7 +251,7 @@ namespace PenaltyShootout
             }
         }
 
-        public void DrawBall(Camera.Camera camera)
+        public void DrawBall(Camera camera)
         {
             foreach (ModelMesh mesh in ball.Meshes)
             {
@@ -346,9 +345,9 @@ namespace PenaltyShootout
         #endregion
         #region IFollowCamera Members
 
-        public Camera.Camera.TweenType TweenRotation
+        public Camera.TweenType TweenRotation
         {
-            get { return Camera.Camera.TweenType.None; }
+            get { return Camera.TweenType.None; }
         }
 
         #endregion

@@ -6,7 +6,7 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Input;
 using Lutas.GUI;
 using Microsoft.Xna.Framework.GamerServices;
-using Lutas.InputManager;
+using static Lutas.InputManager;
 using Lutas.Transition;
 using Fireworks;
 #endregion

@@ -11,7 +11,6 @@ using System;
 using JigLibX.Collision;
 using JigLibX.Geometry;
 using JigLibX.Physics;
-using Lutas.Engine.States;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;

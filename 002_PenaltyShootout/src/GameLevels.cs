@@ -3,10 +3,14 @@ using Microsoft.Xna.Framework;
 using System.IO;
 using Microsoft.Xna.Framework.Content;
 using Lutas.GUI;
-using Lutas.LuasSprite;
 
 namespace PenaltyShootout
 {
+    public class ShotLocation
+    {
+        public int Type { get; set; }
+        public Vector3 Location { get; set; }
+    }
     public struct ShotData
     {
         public string Name;

@@ -12,8 +12,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Storage;
 using System.Collections.Generic;
 using Lutas;
-using Lutas.Scene;
-using Microsoft.Xna.Framework.Avatar;
 
 
 namespace PenaltyShootout

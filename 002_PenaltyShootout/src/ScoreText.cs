@@ -71,7 +71,7 @@ namespace PenaltyShootout
             return ret;
         }
 
-        public void Draw(SpriteBatch spriteBatch, int score, Rectangle rect, Alignment align, Color colour, float scale, bool animate)
+        public void Draw(SpriteBatch spriteBatch, int score, Rectangle rect, Alignment align, Color colour, float scale, bool animate = false)
         {
             score = Math.Abs(score);
 

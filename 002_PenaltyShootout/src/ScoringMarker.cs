@@ -24,6 +24,13 @@ namespace PenaltyShootout
         public Vector3 Position { get { return cylinder.Position; } set { cylinder.Position = value; } }
         public Vector3 TopCentre { get { return cylinder.Position + new Vector3(0, cylinder.Size.Y / 2, 0); } }
 
+        public struct Type
+        {
+            public const int Normal = 0;
+            public const int Gold = 1;
+            public const int Platinum = 2;
+        }
+
         public struct MarkerValue
         {
             public Color color;

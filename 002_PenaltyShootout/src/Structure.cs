@@ -23,7 +23,7 @@ namespace PenaltyShootout
 
         public Texture2D TeamTexture;
 
-        public enum CubeType { Gap, Static, Dynamic, Explosive, Mystery}
+        public enum CubeType { Gap, Static, Dynamic, Explosive, Mystery, Empty = Gap }
 
         public Structure(Game game, Camera camera)
             : base(game)

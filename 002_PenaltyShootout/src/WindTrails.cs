@@ -1,5 +1,4 @@
 using System;
-using Camera;
 using JigLibX.Physics;
 using Lutas.Extensions;
 using Microsoft.Xna.Framework;
@@ -7,6 +6,8 @@ using Microsoft.Xna.Framework.Graphics;
 
 namespace PenaltyShootout
 {
+    enum WindState { Start, WindUp, WindDown, Moving, Wait, Complete }
+
     class WindTrail
     {
         private static Random rnd = new Random();
@@ -159,7 +160,7 @@ namespace PenaltyShootout
             }
         }
 
-        public void Draw(Camera.Camera camera)
+        public void Draw(Camera camera)
         {
             for (int i = 0; i < MaxTrails; i++)
             {

@@ -13,7 +13,18 @@ namespace Lutas.GUI
             SmoothStep,
             Wait,
             LoopLabel,
-            Loop
+            Loop,
+            Set,
+            Sine,
+            LinearMove = SmoothStep,
+            LinearTransformation = SmoothStep,
+            Pause = SmoothStep,
+            Goto = SmoothStep,
+            Pulse = SmoothStep,
+            Scale = SmoothStep,
+            To = SmoothStep,
+            Hold = Wait,
+            Sin = Sine
         }
 
         const int CompletedAction = -5;
@@ -78,7 +89,7 @@ namespace Lutas.GUI
                 {
                     milliseconds -= prevTimeLeft;
 
-                    if (curAction >= 0 && actions[curAction].type == ActionType.SmoothStep)
+                    if (curAction >= 0 && (actions[curAction].type == ActionType.SmoothStep || actions[curAction].type >= ActionType.Set))
                         prevLocation = actions[curAction].destination;
 
                     curAction++;
@@ -104,6 +115,14 @@ namespace Lutas.GUI
                         {
                             Value = MathHelper.SmoothStep(prevLocation, actions[curAction].destination, percent);
                         }
+                        break;
+
+                    case ActionType.Set:
+                        Value = actions[curAction].destination;
+                        break;
+
+                    case ActionType.Sine:
+                        Value = MathHelper.Lerp(prevLocation, actions[curAction].destination, (float)Math.Sin(percent * MathHelper.PiOver2));
                         break;
 
                     default: break;

@@ -2,12 +2,9 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using Microsoft.Xna.Framework.Net;
-using Microsoft.Xna.Framework.Storage;
 
 namespace Lutas.GUI
 {
@@ -39,7 +36,18 @@ namespace Lutas.GUI
             SmallA,
             SmallB,
             SmallX,
-            SmallY
+            SmallY,
+            Reset,
+            Random,
+            Main_Menu,
+            Restart_Button,
+            Purchase,
+            Start_Button = Start,
+            Continue = A,
+            Cancel = B,
+            Menu = B,
+            NextScreen = RB,
+            BackScreen = LB
         }
         static ContentManager content;
         SpriteBatch spriteBatch;
@@ -97,6 +105,11 @@ namespace Lutas.GUI
                 case PulseButton.Button.LB: texButton = content.Load<Texture2D>(@"XboxController\LeftShoulder"); break;
                 case PulseButton.Button.RB: texButton = content.Load<Texture2D>(@"XboxController\RightShoulder"); break;
                 case PulseButton.Button.Y: texButton = content.Load<Texture2D>(@"XboxController\ButtonY"); break;
+                case PulseButton.Button.Reset: texButton = content.Load<Texture2D>(@"XboxController\ButtonReset"); break;
+                case PulseButton.Button.Random: texButton = content.Load<Texture2D>(@"XboxController\ButtonRandom"); break;
+                case PulseButton.Button.Main_Menu: texButton = content.Load<Texture2D>(@"XboxController\ButtonMainMenu"); break;
+                case PulseButton.Button.Restart_Button: texButton = content.Load<Texture2D>(@"XboxController\ButtonRestart"); break;
+                case PulseButton.Button.Purchase: texButton = content.Load<Texture2D>(@"XboxController\ButtonPurchase"); break;
             }
             centreOrigin = new Vector2(texButton.Width / 2, texButton.Height / 2);
             base.Initialize();

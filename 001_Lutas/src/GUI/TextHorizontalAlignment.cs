@@ -5,5 +5,8 @@ namespace Lutas.GUI
         Left,
         Right,
         Center,
+        Centre = Center,
+        Central = Center,
+        LEFT = Left,
     }
 }

@@ -5,5 +5,8 @@ namespace Lutas.GUI
         Top,
         Bottom,
         Center,
+        Centre = Center,
+        Middle = Center,
+        TOP = Top,
     }
 }

@@ -36,7 +36,7 @@ namespace Lutas.Helpers
 
         void StoreStringReference()
         {
-            m_String = (string)m_StringBuilder.GetType().GetField("m_StringValue", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(m_StringBuilder);
+            m_String = m_StringBuilder.ToString();
         }
 
         // Public
@@ -388,7 +388,7 @@ namespace Lutas.Helpers
 
         public override string ToString()
         {
-            return m_String;
+            return m_StringBuilder.ToString();
         }
 
         public StringBuilder GetStringBuilder()

@@ -170,18 +170,18 @@ namespace Lutas.Transition
         {
             spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
             spriteBatch.Draw(this.overlay, this.overlayRect,
-                             new Color(255, 255, 255, this.alpha));
+                             new Color(255, 255, 255, (int)this.alpha));
             
             if (this.controls != null)
             {
                 this.spriteBatch.Draw(this.controls, this.controlsCentralLocation,
-                                      new Color(255, 255, 255, this.alpha));
+                                      new Color(255, 255, 255, (int)this.alpha));
             }
             
             if (this.font != null && this.state != State.FadeUp)
             {
                 spriteBatch.DrawString(this.font, "Loading...", new Vector2(900, 600),
-                                       new Color(255, 255, 255, this.alpha));
+                                       new Color(255, 255, 255, (int)this.alpha));
 
 
                 if (!String.IsNullOrEmpty(AdditionalText))
@@ -193,7 +193,7 @@ namespace Lutas.Transition
                                         50),
                                         TextHorizontalAlignment.Center,
                                         TextVerticalAlignment.Top,
-                                        new Color(255, 255, 255, this.alpha));
+                                        new Color(255, 255, 255, (int)this.alpha));
                 }
             }
 

@@ -76,7 +76,7 @@ namespace PenaltyShootout.Menu
                 items[i].dest -= new Vector2(22, 12);
                 items[i].pos -= new Vector2(22, 12);
             }
-            game.Components.Add(particles = new Particles(game, new StaticCamera(),
+            game.Components.Add(particles = new Particles(game, new Lutas.StaticCamera(),
                 content.Load<Texture2D>("Menu/Confetti"), 1, 3f, 500));
             particles.Initialize();
             particles.RotationEnabled = true;
@@ -122,7 +122,7 @@ namespace PenaltyShootout.Menu
         {
             for (int j = 0; j < 200; j++)
             {
-                var velocity = ExtensionMethods.NextVector2(rnd, -3f, -5f, 3f, 1.5f) * 200f;
+                var velocity = Lutas.ExtensionMethods.NextVector2(rnd, -3f, -5f, 3f, 1.5f) * 200f;
                 var accelleration = new Vector2(0, 1000f);
                 particles.AddParticle(new Vector2(640, 360), velocity,
                     accelleration, gameTime, 740f);
