@@ -3,6 +3,7 @@
  * physics, the scene shared by the menus and the match, and the menu screens, with the title
  * screen first.
  */
+using System;
 using System.Collections.Generic;
 using JigLibX.Collision;
 using JigLibX.Physics;
@@ -32,9 +33,14 @@ namespace PenaltyShootout
         SimpleInput allInput;
         GUIManager menu;
         PhysicsSystem physics;
+        PhysicsSkinManager skinManager;
+        Model[] stadium = new Model[4];
         Camera camera;
         Ball ball;
+        Billboard billboard;
         List<Player> players = new List<Player>();
+        SelectAvatar selectAvatar;
+        Match match;
 
         public Game1()
         {
@@ -56,9 +62,11 @@ namespace PenaltyShootout
 
             physics = new PhysicsSystem();
             physics.CollisionSystem = new CollisionSystem();
+            skinManager = new PhysicsSkinManager();
 
             Components.Add(camera = new Camera(this));
             Components.Add(ball = new Ball(this, camera));
+            Components.Add(billboard = new Billboard(this));
             for (int i = 0; i < Input.Length; i++)
             {
                 Player player = new Player() { PlayerNo = i, ControllerID = -1, Enabled = false };
@@ -72,10 +80,22 @@ namespace PenaltyShootout
 
         protected override void LoadContent()
         {
+            foreach (PhysicsSkinManager.Type type in Enum.GetValues(typeof(PhysicsSkinManager.Type)))
+            {
+                Model model = stadium[(int)type] = Content.Load<Model>("Stadium\\" + type);
+                Matrix[] bones = new Matrix[model.Bones.Count];
+                model.CopyAbsoluteBoneTransformsTo(bones);
+                foreach (ModelMesh mesh in model.Meshes)
+                    if (mesh.Name.StartsWith("physics_"))
+                        skinManager.Get(type).AddPhysics(mesh, ref bones[mesh.ParentBone.Index], (int)MaterialTable.MaterialID.NormalNormal);
+                physics.CollisionSystem.AddCollisionSkin(skinManager.Get(type));
+            }
+            players.ForEach(player => { player.Avatar.PreLoadAnim(CustomAnimation.Kick); player.Avatar.PreLoadAnim(CustomAnimation.Walk); });
+
             menu.Add(new StartScreen(this));
             menu.Add(new MainMenu(this));
             menu.Add(new SelectLevel(this));
-            menu.Add(new SelectAvatar(this, ball, players));
+            menu.Add(selectAvatar = new SelectAvatar(this, ball, players));
             menu.Add(new BlankScreen());
             menu.BackgroundScreen = new BackgroundScreen();
             menu.BackgroundScreen.LoadContent(Content);
@@ -84,7 +104,18 @@ namespace PenaltyShootout
         protected override void Update(GameTime gameTime)
         {
             SoundManager.instance.Update();
+            if (match == null && selectAvatar.Finished)
+                StartMatch(menu.GetData<int>("Level"));
+            physics.Integrate((float)gameTime.ElapsedGameTime.TotalSeconds);
             base.Update(gameTime);
+        }
+
+        void StartMatch(int level)
+        {
+            Components.Add(match = new Match(this, GameLevels.GetLevel(level), camera, billboard, ball, players, skinManager, allInput));
+            match.HideAll = false;
+            billboard.SetMatch(match);
+            menu.Enabled = menu.Visible = false;
         }
 
         protected override void Draw(GameTime gameTime)
