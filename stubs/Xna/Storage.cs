@@ -11,7 +11,7 @@ namespace Microsoft.Xna.Framework.Storage
 {
     public class StorageDevice
     {
-        public static string RootDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "SavedGames");
+        public static string RootDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "SavedGames");
 
         public bool IsConnected { get { return true; } }
 

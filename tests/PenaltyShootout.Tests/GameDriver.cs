@@ -43,6 +43,27 @@ namespace PenaltyShootout.Tests
             Frames(3);
         }
 
+        /// <summary>
+        /// From the start: title, main menu, the level (0-based, tier one), one player, confirm.
+        /// </summary>
+        public Match StartMatch(int level)
+        {
+            Frames(150);
+            Press(Keys.Space);
+            Frames(30);
+            Press(Keys.Space);
+            Frames(30);
+            for (int i = 0; i < level; i++)
+                Press(Keys.Down);
+            Press(Keys.Space);
+            Frames(30);
+            Press(Keys.Space);
+            Press(Keys.Space);
+            Press(Keys.Space);
+            Frames(5);
+            return Game.Components.OfType<Match>().First();
+        }
+
         public void Dispose()
         {
             PressedKeys.Clear();
