@@ -415,6 +415,9 @@ namespace PenaltyShootout
 
         public override void Update(GameTime gameTime)
         {
+            // A cube removed during this frame's updates has no body left to update.
+            if (body == null)
+                return;
             // Elapsed seconds from ticks; for example, 166,667 ticks ÷ 10,000,000 ≈ 0.0167 s at 60
             // frames per second.
             float deltaTime = gameTime.ElapsedGameTime.Ticks / (float)TimeSpan.TicksPerSecond;

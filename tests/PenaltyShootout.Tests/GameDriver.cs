@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using Lutas.GUI;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using PenaltyShootout;
+using Xunit;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -18,6 +20,33 @@ namespace PenaltyShootout.Tests
     class GameDriver : IDisposable
     {
         public readonly Game1 Game = new Game1();
+
+        /// <summary>
+        /// Runs the test's body on a new game in a test process of its own: the game keeps its
+        /// graphics in static fields, so a process holds one game.
+        /// </summary>
+        public static void Run(object test, Action<GameDriver> body, [System.Runtime.CompilerServices.CallerMemberName] string method = "")
+        {
+            string name = test.GetType().FullName + "." + method;
+            if (Environment.GetEnvironmentVariable("GAME_TEST") == name)
+            {
+                using (GameDriver driver = new GameDriver())
+                    body(driver);
+                return;
+            }
+            ProcessStartInfo start = new ProcessStartInfo("dotnet", "test \"" + typeof(GameDriver).Assembly.Location + "\" --filter FullyQualifiedName=" + name)
+            {
+                RedirectStandardOutput = true,
+                UseShellExecute = false
+            };
+            start.Environment["GAME_TEST"] = name;
+            using (Process process = Process.Start(start))
+            {
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                Assert.True(process.ExitCode == 0, output);
+            }
+        }
 
         static List<Keys> PressedKeys
         {
@@ -33,6 +62,13 @@ namespace PenaltyShootout.Tests
         {
             for (int i = 0; i < count; i++)
                 Game.RunOneFrame();
+        }
+
+        public void Hold(Keys key, int frames)
+        {
+            PressedKeys.Add(key);
+            Frames(frames);
+            PressedKeys.Remove(key);
         }
 
         public void Press(Keys key)
@@ -62,6 +98,35 @@ namespace PenaltyShootout.Tests
             Press(Keys.Space);
             Frames(5);
             return Game.Components.OfType<Match>().First();
+        }
+
+        /// <summary>The match's private state, by name.</summary>
+        public static string State(Match match)
+        {
+            return typeof(Match).GetProperty("State", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(match).ToString();
+        }
+
+        /// <summary>
+        /// Runs frames, pressing Space now and then as a player would, until the match is in the
+        /// state; fails after the frame limit.
+        /// </summary>
+        public void RunTo(Match match, string state, int limit = 3000)
+        {
+            for (int i = 0; State(match) != state; i++)
+            {
+                if (i == limit)
+                    throw new TimeoutException("The match stayed in " + State(match) + ", not " + state);
+                if (i % 60 == 59)
+                    Press(Keys.Space);
+                else
+                    Frames(1);
+            }
+        }
+
+        /// <summary>The first enabled component of the type.</summary>
+        public T Get<T>()
+        {
+            return Game.Components.OfType<T>().First();
         }
 
         public void Dispose()

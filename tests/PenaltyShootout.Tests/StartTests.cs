@@ -8,7 +8,7 @@ namespace PenaltyShootout.Tests
         [Fact]
         public void TheGameStartsAtTheTitleScreenAndStartMovesToTheMainMenu()
         {
-            using (GameDriver driver = new GameDriver())
+            GameDriver.Run(this, driver =>
             {
                 driver.Frames(150);
                 Assert.Equal("StartScreen", driver.Menu.Current.Name);
@@ -16,7 +16,7 @@ namespace PenaltyShootout.Tests
                 driver.Press(Keys.Space);
                 driver.Frames(10);
                 Assert.Equal("MainMenu", driver.Menu.Current.Name);
-            }
+            });
         }
     }
 }

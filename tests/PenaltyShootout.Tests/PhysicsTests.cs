@@ -1,0 +1,124 @@
+using System.Linq;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace PenaltyShootout.Tests
+{
+    public class PhysicsTests
+    {
+        static ScoreManager Kick(GameDriver driver, Match match, int aimFrames, int powerFrames)
+        {
+            driver.RunTo(match, "ChooseShotDirection");
+            driver.Hold(Keys.Left, aimFrames);
+            driver.RunTo(match, "Idle");
+            driver.Frames(powerFrames);
+            driver.Press(Keys.Space);
+            driver.RunTo(match, "Shot", 300);
+            return driver.Get<ScoreManager>();
+        }
+
+        /// <summary>Puts the ball down and kicks it along -Z, as the avatar's kick does.</summary>
+        static void Push(Ball ball, Vector3 from, float force)
+        {
+            ball.Reset();
+            ball.Position = from;
+            ball.PhysicsBody.EnableBody();
+            ball.ApplyForce(new Vector3(0, 0, -force));
+        }
+
+        [Fact]
+        public void ABallKickedAtTheGoalCrossesTheGoalLineAndCountsAGoal()
+        {
+            GameDriver.Run(this, driver =>
+            {
+                Match match = driver.StartMatch(0);
+                ScoreManager score = Kick(driver, match, 0, 40);
+                driver.RunTo(match, "Goal", 400);
+                Assert.True(score.ContainsScoreType(ScoreManager.ScoreType.ItsGood));
+                Assert.True(driver.Get<Ball>().Position.Z < -56);
+            });
+        }
+
+        [Fact]
+        public void ABallKickedWideMisses()
+        {
+            GameDriver.Run(this, driver =>
+            {
+                Match match = driver.StartMatch(0);
+                ScoreManager score = Kick(driver, match, 120, 60);
+                driver.RunTo(match, "Miss", 400);
+                Assert.False(score.ContainsScoreType(ScoreManager.ScoreType.ItsGood));
+            });
+        }
+
+        [Fact]
+        public void ABallHittingThePostOrABlockIsToldApart()
+        {
+            GameDriver.Run(this, driver =>
+            {
+                Match match = driver.StartMatch(4);
+                driver.RunTo(match, "Idle");
+                Ball ball = driver.Get<Ball>();
+                ScoreManager score = driver.Get<ScoreManager>();
+
+                // Straight at the post, from beside the blocks.
+                Push(ball, new Vector3(10.2f, 1, -52), 1);
+                driver.Frames(60);
+                Assert.True(score.ContainsScoreType(ScoreManager.ScoreType.HitThePost));
+                Assert.False(score.ContainsScoreType(ScoreManager.ScoreType.BoxHit));
+
+                // Straight at the nearest block.
+                Cube block = driver.Game.Components.OfType<Cube>().OrderByDescending(cube => cube.Position.Z).First();
+                Push(ball, block.Position + new Vector3(0, 0, 5), 1);
+                driver.Frames(60);
+                Assert.True(score.ContainsScoreType(ScoreManager.ScoreType.BoxHit));
+            });
+        }
+
+        [Fact]
+        public void ABallDroppedOnThePitchBouncesAndComesToRest()
+        {
+            GameDriver.Run(this, driver =>
+            {
+                driver.Frames(5);
+                Ball ball = driver.Get<Ball>();
+                Push(ball, new Vector3(0, 3, -20), 0);
+                ball.PhysicsBody.SetActive();
+                float lowest = 3, bounce = 0;
+                for (int i = 0; i < 600 && ball.IsMoving; i++)
+                {
+                    driver.Frames(1);
+                    lowest = System.Math.Min(lowest, ball.Position.Y);
+                    if (lowest < 0.2f)
+                        bounce = System.Math.Max(bounce, ball.Position.Y);
+                }
+                Assert.True(bounce > lowest + 0.1f);
+                Assert.False(ball.IsMoving);
+                Assert.InRange(ball.Position.Y, 0.05f, 0.15f);
+            });
+        }
+
+        [Fact]
+        public void AStackOfBlocksFromALevelStandsStillUntilHit()
+        {
+            GameDriver.Run(this, driver =>
+            {
+                Match match = driver.StartMatch(4);
+                driver.RunTo(match, "ChooseShotLocation");
+                driver.Frames(120);
+                Vector3[] before = driver.Game.Components.OfType<Cube>().Select(cube => cube.Position).ToArray();
+                Assert.True(before.Length > 0);
+                Assert.True(match.collisionCubes.IsStationary());
+                driver.Frames(120);
+                Assert.Equal(before, driver.Game.Components.OfType<Cube>().Select(cube => cube.Position).ToArray());
+
+                Ball ball = driver.Get<Ball>();
+                Cube block = driver.Game.Components.OfType<Cube>().OrderByDescending(cube => cube.Position.Z).First();
+                Push(ball, block.Position + new Vector3(0, 0, 4), 3);
+                driver.Frames(30);
+                Assert.False(match.collisionCubes.IsStationary());
+            });
+        }
+    }
+}
