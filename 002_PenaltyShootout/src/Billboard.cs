@@ -60,9 +60,9 @@ namespace PenaltyShootout
 
             dictAnims[Animation.Stopped].Add(scoreboard);
 
-            dictAnims[Animation.Goal] = new List<Texture2D>();
+            dictAnims[Animation.Goal] = new List<Texture2D>() { transparent, scoreboard };
 
-            dictAnims[Animation.Miss] = new List<Texture2D>();
+            dictAnims[Animation.Miss] = new List<Texture2D>() { transparent, scoreboard };
 
             font = Game.Content.Load<SpriteFont>("Group");
 

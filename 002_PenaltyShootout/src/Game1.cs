@@ -5,11 +5,13 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using JigLibX.Collision;
 using JigLibX.Physics;
 using Lutas;
 using Lutas.GUI;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using PenaltyShootout.Menu;
 
@@ -38,6 +40,10 @@ namespace PenaltyShootout
         Camera camera;
         Ball ball;
         Billboard billboard;
+        GoalNet goalNet;
+        AnimatedGoal.Windsock windsock;
+        Credits credits;
+        BasicEffect quadEffect;
         List<Player> players = new List<Player>();
         SelectAvatar selectAvatar;
         Match match;
@@ -67,6 +73,8 @@ namespace PenaltyShootout
             Components.Add(camera = new Camera(this));
             Components.Add(ball = new Ball(this, camera));
             Components.Add(billboard = new Billboard(this));
+            Components.Add(goalNet = new GoalNet(this, 20, 10, new Vector3(1, 0.85f, 0), Matrix.CreateTranslation(0, 4.2f, -58)));
+            Components.Add(windsock = new AnimatedGoal.Windsock(this, 6, 8));
             for (int i = 0; i < Input.Length; i++)
             {
                 Player player = new Player() { PlayerNo = i, ControllerID = -1, Enabled = false };
@@ -90,6 +98,7 @@ namespace PenaltyShootout
                         skinManager.Get(type).AddPhysics(mesh, ref bones[mesh.ParentBone.Index], (int)MaterialTable.MaterialID.NormalNormal);
                 physics.CollisionSystem.AddCollisionSkin(skinManager.Get(type));
             }
+            quadEffect = new BasicEffect(GraphicsDevice) { TextureEnabled = true };
             players.ForEach(player => { player.Avatar.PreLoadAnim(CustomAnimation.Kick); player.Avatar.PreLoadAnim(CustomAnimation.Walk); });
 
             menu.Add(new StartScreen(this));
@@ -104,10 +113,57 @@ namespace PenaltyShootout
         protected override void Update(GameTime gameTime)
         {
             SoundManager.instance.Update();
+            if (match != null && match.Paused)
+            {
+                EndGameScreen.Result result = match.PauseUpdate(gameTime);
+                if (result == EndGameScreen.Result.Restart || result == EndGameScreen.Result.MainMenu)
+                    EndMatch(result);
+                return;
+            }
             if (match == null && selectAvatar.Finished)
                 StartMatch(menu.GetData<int>("Level"));
+            if (match != null && allInput.ButtonPressed(SimpleInput.KeyAction.Pause))
+                match.Pause();
+            if (match != null && match.Finished)
+                EndMatch(match.MatchResult);
+            if (credits != null && credits.CurrentState == Credits.State.Finished)
+            {
+                Components.Remove(credits);
+                credits = null;
+                ShowMenu("MainMenu");
+            }
+            if (match != null)
+                windsock.WindDirection = match.WindDirection;
             physics.Integrate((float)gameTime.ElapsedGameTime.TotalSeconds);
             base.Update(gameTime);
+        }
+
+        /// <summary>
+        /// Leaves the match for the next level (level select when the trial locks it, the credits
+        /// after the last), the same level again, or the main menu.
+        /// </summary>
+        void EndMatch(EndGameScreen.Result result)
+        {
+            int level = match.LevelNum;
+            Components.Remove(match);
+            match.Dispose();
+            match = null;
+            if (result == EndGameScreen.Result.Restart)
+                StartMatch(level);
+            else if (result != EndGameScreen.Result.Continue)
+                ShowMenu("MainMenu");
+            else if (level + 1 == GameLevels.NumLevels)
+                Components.Add(credits = new Credits(this));
+            else if (Guide.IsTrialMode && level + 1 >= 4)
+                ShowMenu("SelectLevel");
+            else
+                StartMatch(level + 1);
+        }
+
+        void ShowMenu(string screen)
+        {
+            menu.Enabled = menu.Visible = true;
+            menu.MoveTo(screen);
         }
 
         void StartMatch(int level)
@@ -120,8 +176,89 @@ namespace PenaltyShootout
 
         protected override void Draw(GameTime gameTime)
         {
-            GraphicsDevice.Clear(Color.Black);
+            if (match != null && match.Ready)
+            {
+                billboard.DrawScoreboard(gameTime);
+                GraphicsDevice.Clear(Color.CornflowerBlue);
+                DrawScene(gameTime);
+            }
+            else
+                GraphicsDevice.Clear(Color.Black);
             base.Draw(gameTime);
+        }
+
+        /// <summary>
+        /// The match's 3D frame: the stadium, the level's logo and the scoreboard, the shadows on
+        /// the pitch, then the blocks, ball, net, windsock, flag, markers, avatar and overlays.
+        /// </summary>
+        void DrawScene(GameTime gameTime)
+        {
+            GraphicsDevice.BlendState = BlendState.Opaque;
+            GraphicsDevice.DepthStencilState = DepthStencilState.Default;
+            GraphicsDevice.RasterizerState = RasterizerState.CullNone;
+            match.PreDraw(gameTime);
+            foreach (PhysicsSkinManager.Type type in Enum.GetValues(typeof(PhysicsSkinManager.Type)))
+            {
+                float jump = type == PhysicsSkinManager.Type.StadiumSkin && CrowdJump ? Math.Abs((float)Math.Sin(gameTime.TotalGameTime.TotalSeconds * 8)) : 0;
+                foreach (ModelMesh mesh in stadium[(int)type].Meshes)
+                {
+                    if (mesh.Name.StartsWith("physics_"))
+                        continue;
+                    foreach (BasicEffect effect in mesh.Effects)
+                    {
+                        effect.World = Matrix.CreateTranslation(0, jump, 0);
+                        effect.View = camera.View;
+                        effect.Projection = camera.Projection;
+                        effect.EnableDefaultLighting();
+                        effect.AmbientLightColor = vAmbient;
+                        effect.DirectionalLight0.Direction = vLightDirection;
+                        effect.DirectionalLight0.DiffuseColor = vDiffuse;
+                        effect.SpecularColor = vPitchSpecular;
+                        effect.SpecularPower = pitchSpecularPower;
+                    }
+                    mesh.Draw();
+                }
+            }
+            DrawQuad(match.LevelTexture, Matrix.CreateScale(8) * Matrix.CreateRotationX(-MathHelper.PiOver2) * Matrix.CreateTranslation(0, 0.02f, 0));
+            DrawQuad(billboard.Frame, Matrix.CreateScale(12, 12, 1) * Matrix.CreateTranslation(0, 16, -100));
+
+            Matrix shadow = Matrix.CreateShadow(-vLightDirection, new Plane(Vector3.Up, -0.03f));
+            GraphicsDevice.DepthStencilState = DepthStencilState.DepthRead;
+            match.collisionCubes.DrawShadow(camera, shadow);
+            ball.DrawShadow(shadow);
+            goalNet.DrawShadow(camera, shadow);
+            match.DrawShadow(camera, shadow);
+            match.DrawActiveAvatarShadow(shadow);
+
+            GraphicsDevice.DepthStencilState = DepthStencilState.Default;
+            match.collisionCubes.Draw(camera);
+            ball.DrawBall(camera);
+            goalNet.Draw(camera);
+            windsock.Draw(camera, Matrix.CreateScale(0.1f) * Matrix.CreateTranslation(-14, 0, -56));
+            match.DrawWindsock(camera, windsock);
+            foreach (AnimatedFlag flag in Components.OfType<AnimatedFlag>())
+                flag.Draw(camera);
+            match.DrawMarkers(gameTime);
+            match.DrawOverlays();
+            match.DrawActiveAvatar(camera);
+            match.Draw2DOverlays(gameTime);
+        }
+
+        void DrawQuad(Texture2D texture, Matrix world)
+        {
+            VertexPositionTexture[] quad =
+            {
+                new VertexPositionTexture(new Vector3(-1, 1, 0), new Vector2(0, 0)),
+                new VertexPositionTexture(new Vector3(1, 1, 0), new Vector2(1, 0)),
+                new VertexPositionTexture(new Vector3(-1, -1, 0), new Vector2(0, 1)),
+                new VertexPositionTexture(new Vector3(1, -1, 0), new Vector2(1, 1)),
+            };
+            quadEffect.Texture = texture;
+            quadEffect.World = world;
+            quadEffect.View = camera.View;
+            quadEffect.Projection = camera.Projection;
+            quadEffect.CurrentTechnique.Passes[0].Apply();
+            GraphicsDevice.DrawUserPrimitives(PrimitiveType.TriangleStrip, quad, 0, 2);
         }
     }
 }

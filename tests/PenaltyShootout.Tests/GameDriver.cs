@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using Lutas.GUI;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Storage;
 using PenaltyShootout;
 using Xunit;
 
@@ -20,6 +22,14 @@ namespace PenaltyShootout.Tests
     class GameDriver : IDisposable
     {
         public readonly Game1 Game = new Game1();
+
+        /// <summary>The folder that holds this game's saves: a fresh one, never the user's.</summary>
+        public readonly string SaveFolder = Directory.CreateTempSubdirectory("PenaltyShootout").FullName;
+
+        public GameDriver()
+        {
+            StorageDevice.RootDirectory = SaveFolder;
+        }
 
         /// <summary>
         /// Runs the test's body on a new game in a test process of its own: the game keeps its
@@ -133,6 +143,7 @@ namespace PenaltyShootout.Tests
         {
             PressedKeys.Clear();
             Game.Dispose();
+            Directory.Delete(SaveFolder, true);
         }
     }
 }

@@ -35,6 +35,7 @@ namespace PenaltyShootout.Tests
                 Match match = driver.StartMatch(0);
                 ScoreManager score = Kick(driver, match, 0, 40);
                 driver.RunTo(match, "Goal", 400);
+                driver.Frames(30);
                 Assert.True(score.ContainsScoreType(ScoreManager.ScoreType.ItsGood));
                 Assert.True(driver.Get<Ball>().Position.Z < -56);
             });

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
@@ -253,7 +254,7 @@ namespace PenaltyShootout.Menu
         /// <summary>
         /// Returns true to allow back to be pressed in screen manager.
         /// </summary>
-        public override bool AcceptDefaultBackButton { get { return true; } }
+        public override bool AcceptDefaultBackButton { get { return !game.Components.OfType<GameMessageBox>().Any(); } }
 
         /// <summary>
         /// Describes a level item in the selection display.
