@@ -133,6 +133,12 @@ namespace PenaltyShootout.Tests
             }
         }
 
+        /// <summary>A private field of an object of the game's.</summary>
+        public static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        }
+
         /// <summary>The first enabled component of the type.</summary>
         public T Get<T>()
         {
