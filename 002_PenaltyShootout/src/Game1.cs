@@ -115,6 +115,9 @@ namespace PenaltyShootout
             SoundManager.instance.Update();
             if (match != null && match.Paused)
             {
+                // The rest of the game stands still; only the pause screen and its input run.
+                InputManager.Input.Update(gameTime);
+                allInput.Update(gameTime);
                 EndGameScreen.Result result = match.PauseUpdate(gameTime);
                 if (result == EndGameScreen.Result.Restart || result == EndGameScreen.Result.MainMenu)
                     EndMatch(result);

@@ -646,6 +646,9 @@ namespace PenaltyShootout
                     }
                     break;
                 case MatchState.Shot:
+                    lstExplosions.FindAll(i => i.wasted).ForEach(i => i.Remove());
+                    lstExplosions.RemoveAll(i => i.wasted);
+                    lstExplosions.ForEach(i => i.Update());
                     wind.UpdateController(gameTime.ElapsedGameTime.Ticks / 10000000.0f);
                     ballInPlayTime -= gameTime.ElapsedGameTime.TotalSeconds;
                     if (ballInPlayTime < 0)
@@ -895,7 +898,7 @@ namespace PenaltyShootout
 
         public void Pause()
         {
-            if (Paused || State == MatchState.AvatarWalkUp || State == MatchState.Shot)
+            if (Paused || State == MatchState.AvatarWalkUp || State == MatchState.Shot || shooting == -1)
                 return;
             if (gui.Current == endGameScreen) return;
             if (gui.Current == levelStartScreen) return;
@@ -1075,6 +1078,8 @@ namespace PenaltyShootout
             {
                 scoreManager[players[shooting].PlayerNo].AddScore(ScoreManager.ScoreType.BoxHit, 500, other.NewPosition, other.Owner);
                 boxesHit.Add(other);
+                if (collisionCubes.IsExplosive(other.Owner))
+                    lstExplosions.Add(new Explosion(other.Owner.Position, 500, 10));
                 SoundManager.instance.PlaySound("BallKickSoft");
             }
 

@@ -60,6 +60,11 @@ namespace PenaltyShootout
             
         }
 
+        public bool IsExplosive(Body body)
+        {
+            return listCubes[CubeType.Explosive].Exists(cube => cube.PhysicsBody == body);
+        }
+
         public bool IsStationary()
         {
             foreach (List<Cube> list in listCubes.Values)

@@ -70,8 +70,12 @@ namespace PenaltyShootout.Tests
 
         public void Frames(int count)
         {
+            // One update of 1/60 s each, however long drawing takes on this machine.
             for (int i = 0; i < count; i++)
+            {
+                Game.ResetElapsedTime();
                 Game.RunOneFrame();
+            }
         }
 
         public void Hold(Keys key, int frames)
