@@ -124,6 +124,7 @@ namespace PenaltyShootout
                 fireworks.DrawPreProcess();
 
             GraphicsDevice.Clear(Color.Black);
+            background.Draw(gameTime);
 
             //Fireworks
             fireworks.Draw(gameTime);
@@ -140,9 +141,6 @@ namespace PenaltyShootout
             spriteBatch.DrawString(spriteFontCredits, "[ BACK ]", new Vector2(850, 580), Color.WhiteSmoke);
 
             spriteBatch.End();
-
-            if (state == State.Finished)
-                Game.Components.Add(new FadeInOut(Game, true));
 
             base.Draw(gameTime);
         }

@@ -29,6 +29,8 @@ namespace PenaltyShootout.Tests
         public GameDriver()
         {
             StorageDevice.RootDirectory = SaveFolder;
+            // One update of 1/60 s a frame, however long drawing takes on this machine.
+            Game.MaxElapsedTime = Game.TargetElapsedTime;
         }
 
         /// <summary>
@@ -70,12 +72,8 @@ namespace PenaltyShootout.Tests
 
         public void Frames(int count)
         {
-            // One update of 1/60 s each, however long drawing takes on this machine.
             for (int i = 0; i < count; i++)
-            {
-                Game.ResetElapsedTime();
                 Game.RunOneFrame();
-            }
         }
 
         public void Hold(Keys key, int frames)
