@@ -123,7 +123,7 @@ namespace PenaltyShootout
                     EndMatch(result);
                 return;
             }
-            if (match == null && selectAvatar.Finished)
+            if (match == null && credits == null && selectAvatar.Finished)
                 StartMatch(menu.GetData<int>("Level"));
             if (match != null && allInput.ButtonPressed(SimpleInput.KeyAction.Pause))
                 match.Pause();

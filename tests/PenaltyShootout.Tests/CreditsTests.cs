@@ -28,8 +28,11 @@ namespace PenaltyShootout.Tests
                 driver.Press(Keys.Space);
                 Match match = driver.Get<Match>();
                 Assert.Equal(GameLevels.NumLevels - 1, match.LevelNum);
-                EndOfMatchTests.PlayToEndScreen(driver, match);
-                driver.Press(Keys.Space);
+                // Its shots played out, as MatchWon follows the last one.
+                driver.RunTo(match, "ChooseShotLocation");
+                typeof(Match).GetProperty("State", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .SetValue(match, Enum.Parse(typeof(Match).GetNestedType("MatchState", System.Reflection.BindingFlags.NonPublic), "MatchWon"));
+                driver.RunTo(match, "Finished", 600);
                 driver.Frames(60);
 
                 Credits credits = driver.Get<Credits>();

@@ -28,7 +28,7 @@ namespace PenaltyShootout.Tests
         }
 
         /// <summary>Plays every shot up to the end screen and lists who took each.</summary>
-        internal static List<int> PlayToEndScreen(GameDriver driver, Match match)
+        static List<int> PlayToEndScreen(GameDriver driver, Match match)
         {
             List<int> turns = new List<int>();
             while (GameDriver.State(match) != "WaitForButtonPress")

@@ -121,5 +121,27 @@ namespace PenaltyShootout.Tests
                 Assert.False(match.collisionCubes.IsStationary());
             });
         }
+    
+        [Fact]
+        public void ABallHittingAnExplosiveBlockBlastsTheBlocksAround()
+        {
+            GameDriver.Run(this, driver =>
+            {
+                Match match = driver.StartMatch(0);
+                driver.RunTo(match, "Idle");
+                Vector3 spot = new Vector3(6, 1, -44);
+                match.collisionCubes.AddCube(spot, new Vector3(2), Color.White, Structure.CubeType.Explosive);
+                match.collisionCubes.AddCube(spot + new Vector3(2.5f, 0, 0), new Vector3(2), Color.White, Structure.CubeType.Dynamic);
+                driver.Frames(60);
+                Cube neighbour = driver.Game.Components.OfType<Cube>().Last();
+                Cube bomb = driver.Game.Components.OfType<Cube>().First(cube => cube.Immovable);
+                Vector3 before = neighbour.Position;
+
+                Push(driver.Get<Ball>(), bomb.Position + new Vector3(0, 0, 5), 1);
+                driver.Frames(60);
+                Assert.NotEmpty(GameDriver.Field<System.Collections.Generic.List<Explosion>>(match, "lstExplosions"));
+                Assert.True(Vector3.Distance(before, neighbour.Position) > 0.5f, "the block beside the blast stayed at " + before);
+            });
+        }
     }
 }
