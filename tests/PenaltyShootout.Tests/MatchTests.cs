@@ -29,10 +29,11 @@ namespace PenaltyShootout.Tests
             {
                 Match match = driver.StartMatch(4);
                 driver.RunTo(match, "ChooseShotLocation");
-                driver.Frames(120);
                 List<ScoringMarker> markers = GameDriver.Field<List<ScoringMarker>>(match, "scoringMarkers");
                 Assert.Equal(1, markers[0].MultiplierValue);
-                driver.Press(Keys.Right);
+                // The spots take input once the level has faded in.
+                for (int i = 0; i < 60 && GameDriver.Field<int>(match, "curScoringMarker") == 0; i++)
+                    driver.Press(Keys.Right);
                 driver.Press(Keys.Space);
                 Assert.Equal("ItemWheel", GameDriver.State(match));
                 Assert.Equal(2, markers[GameDriver.Field<int>(match, "curScoringMarker")].MultiplierValue);
