@@ -63,8 +63,8 @@ namespace PenaltyShootout.Tests
                 Ball ball = driver.Get<Ball>();
                 ScoreManager score = driver.Get<ScoreManager>();
 
-                // Straight at the post, from beside the blocks.
-                Push(ball, new Vector3(10.2f, 1, -52), 1);
+                // Straight at the post from close by, so that the shot's wind cannot carry it off.
+                Push(ball, new Vector3(10.25f, 1, -54.5f), 1);
                 driver.Frames(60);
                 Assert.True(score.ContainsScoreType(ScoreManager.ScoreType.HitThePost));
                 Assert.False(score.ContainsScoreType(ScoreManager.ScoreType.BoxHit));
