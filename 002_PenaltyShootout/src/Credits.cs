@@ -128,6 +128,9 @@ namespace PenaltyShootout
 
             //Fireworks
             fireworks.Draw(gameTime);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Additive);
+            spriteBatch.Draw(fireworks.GetTexture(), GraphicsDevice.Viewport.Bounds, Color.White);
+            spriteBatch.End();
 
             //Texts
             spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);

@@ -464,21 +464,17 @@ namespace PenaltyShootout
         }
 
         /// <summary>
-        /// Applies every pass of the shared effect and draws 36 / 3 = 12 triangles from the shared
-        /// buffer.
+        /// Applies every pass of the shared effect's current technique and draws 36 / 3 = 12
+        /// triangles from the shared buffer.
         /// </summary>
         public void DrawVerts(){
 
-            foreach (EffectTechnique effectTechnique in Effect.Techniques)
+            foreach (EffectPass pass in Effect.CurrentTechnique.Passes)
             {
-                foreach (EffectPass pass in effectTechnique.Passes)
-                {
-                    pass.Apply();
+                pass.Apply();
 
-                    GraphicsDevice.SetVertexBuffer(buffer0);
-                    GraphicsDevice.DrawPrimitives(PrimitiveType.TriangleList, 0, NUM_VERTICES / 3);
-                }
-
+                GraphicsDevice.SetVertexBuffer(buffer0);
+                GraphicsDevice.DrawPrimitives(PrimitiveType.TriangleList, 0, NUM_VERTICES / 3);
             }
 
         }

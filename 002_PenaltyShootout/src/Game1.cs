@@ -237,7 +237,7 @@ namespace PenaltyShootout
             match.collisionCubes.Draw(camera);
             ball.DrawBall(camera);
             goalNet.Draw(camera);
-            windsock.Draw(camera, Matrix.CreateScale(0.1f) * Matrix.CreateTranslation(-14, 0, -56));
+            windsock.Draw(camera, Matrix.CreateScale(0.1f) * Matrix.CreateTranslation(-20, 14.8f, -56));
             match.DrawWindsock(camera, windsock);
             foreach (AnimatedFlag flag in Components.OfType<AnimatedFlag>())
                 flag.Draw(camera);

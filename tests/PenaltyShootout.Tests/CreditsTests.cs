@@ -1,4 +1,6 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -15,18 +17,7 @@ namespace PenaltyShootout.Tests
             GameDriver.Run(this, driver =>
             {
                 // A saved game could reach the last level; here the test picks it in player select.
-                driver.Frames(150);
-                driver.Press(Keys.Space);
-                driver.Frames(30);
-                driver.Press(Keys.Space);
-                driver.Frames(30);
-                driver.Press(Keys.Space);
-                driver.Frames(30);
-                driver.Menu.AddData("Level", GameLevels.NumLevels - 1);
-                driver.Press(Keys.Space);
-                driver.Press(Keys.Space);
-                driver.Press(Keys.Space);
-                Match match = driver.Get<Match>();
+                Match match = driver.StartMatch(0, 1, () => driver.Menu.AddData("Level", GameLevels.NumLevels - 1));
                 Assert.Equal(GameLevels.NumLevels - 1, match.LevelNum);
                 // Its shots played out, as MatchWon follows the last one.
                 driver.RunTo(match, "ChooseShotLocation");
@@ -39,6 +30,17 @@ namespace PenaltyShootout.Tests
                 Assert.Empty(driver.Game.Components.OfType<Match>());
                 Assert.False(driver.Menu.Visible);
                 Assert.Equal(Credits.State.Showing, credits.CurrentState);
+
+                // The fireworks' picture, lit white all over, reaches the screen and then fades.
+                uint[] picture = GameDriver.Field<uint[]>(GameDriver.Field<Fireworks.Fireworks>(credits, "fireworks"), "pix0");
+                Array.Fill(picture, 0xffffffff);
+                driver.Frames(2);
+                int width = driver.Game.GraphicsDevice.PresentationParameters.BackBufferWidth;
+                Color[] bottom = new Color[width * 40];
+                driver.Game.GraphicsDevice.GetBackBufferData(new Rectangle(0, 660, width, 40), bottom, 0, bottom.Length);
+                Assert.True(bottom.Average(pixel => pixel.R) > 200);
+                driver.Frames(150);
+                Assert.True(picture.Average(pixel => pixel & 0xff) < 64);
 
                 // As pad B or Back ends them.
                 typeof(Credits).GetField("state", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(credits, Credits.State.Finished);
@@ -69,6 +71,40 @@ namespace PenaltyShootout.Tests
                     Assert.True(pixels.Skip(140 * width).Take(20 * width).Count(pixel => pixel.R > 200) > 100);
                 }
             });
+        }
+
+        [Fact]
+        public void AStartThatThrowsKeepsTheCrashScreenOpen()
+        {
+            // The built game, started as Program starts it, with its first level file unreadable.
+            string built = AppContext.BaseDirectory;
+            string copy = Directory.CreateTempSubdirectory("PenaltyShootout").FullName;
+            try
+            {
+                foreach (string file in Directory.GetFiles(built, "*", SearchOption.AllDirectories))
+                {
+                    string target = Path.Combine(copy, Path.GetRelativePath(built, file));
+                    Directory.CreateDirectory(Path.GetDirectoryName(target));
+                    File.Copy(file, target);
+                }
+                string level = Path.Combine(copy, "Content", "Levels", "Level1.txt");
+                string[] lines = File.ReadAllLines(level);
+                lines[3] = "lots";
+                File.WriteAllLines(level, lines);
+
+                // The crash screen's window follows the game's closed one; that crashed one start in two.
+                for (int i = 0; i < 5; i++)
+                    using (Process game = Process.Start("dotnet", "\"" + Path.Combine(copy, "PenaltyShootout.dll") + "\""))
+                    {
+                        Assert.False(game.WaitForExit(3000), "the crash screen ended with exit code " + (game.HasExited ? game.ExitCode : 0));
+                        game.Kill();
+                        game.WaitForExit();
+                    }
+            }
+            finally
+            {
+                Directory.Delete(copy, true);
+            }
         }
     }
 }

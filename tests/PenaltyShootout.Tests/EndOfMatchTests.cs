@@ -7,26 +7,6 @@ namespace PenaltyShootout.Tests
 {
     public class EndOfMatchTests
     {
-        /// <summary>The level with two players at the keyboard, both joined in player select.</summary>
-        static Match StartTwoPlayerMatch(GameDriver driver, int level)
-        {
-            driver.Frames(150);
-            driver.Press(Keys.Space);
-            driver.Frames(30);
-            driver.Press(Keys.Space);
-            driver.Frames(30);
-            for (int i = 0; i < level; i++)
-                driver.Press(Keys.Down);
-            driver.Press(Keys.Space);
-            driver.Frames(30);
-            driver.Press(Keys.Space);
-            driver.Press(Keys.Down);
-            driver.Press(Keys.Space);
-            driver.Press(Keys.Space);
-            driver.Press(Keys.Space);
-            return driver.Get<Match>();
-        }
-
         /// <summary>Plays every shot up to the end screen and lists who took each.</summary>
         static List<int> PlayToEndScreen(GameDriver driver, Match match)
         {
@@ -47,7 +27,7 @@ namespace PenaltyShootout.Tests
         {
             GameDriver.Run(this, driver =>
             {
-                Match match = StartTwoPlayerMatch(driver, 0);
+                Match match = driver.StartMatch(0, 2);
                 Assert.Equal(new[] { 0, 1, 0, 1, 0, 1 }, PlayToEndScreen(driver, match));
                 List<Player> players = GameDriver.Field<List<Player>>(match, "players");
                 Assert.All(players, player => Assert.Equal(3, player.lstShots.Count));

@@ -92,9 +92,10 @@ namespace PenaltyShootout.Tests
         }
 
         /// <summary>
-        /// From the start: title, main menu, the level (0-based, tier one), one player, confirm.
+        /// From the start: title, main menu, the level (0-based, tier one), the players at the
+        /// keyboard (the hook runs as player select opens), confirm.
         /// </summary>
-        public Match StartMatch(int level)
+        public Match StartMatch(int level, int players = 1, Action atPlayerSelect = null)
         {
             Frames(150);
             Press(Keys.Space);
@@ -105,7 +106,13 @@ namespace PenaltyShootout.Tests
                 Press(Keys.Down);
             Press(Keys.Space);
             Frames(30);
+            atPlayerSelect?.Invoke();
             Press(Keys.Space);
+            for (int i = 1; i < players; i++)
+            {
+                Press(Keys.Down);
+                Press(Keys.Space);
+            }
             Press(Keys.Space);
             Press(Keys.Space);
             Frames(5);

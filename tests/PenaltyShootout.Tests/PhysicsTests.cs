@@ -101,7 +101,7 @@ namespace PenaltyShootout.Tests
         }
 
         [Fact]
-        public void AStackOfBlocksFromALevelStandsStillUntilHit()
+        public void AStackOfBlocksFromALevelDrawsInItsColoursAndStandsStillUntilHit()
         {
             GameDriver.Run(this, driver =>
             {
@@ -114,8 +114,14 @@ namespace PenaltyShootout.Tests
                 driver.Frames(120);
                 Assert.Equal(before, driver.Game.Components.OfType<Cube>().Select(cube => cube.Position).ToArray());
 
-                Ball ball = driver.Get<Ball>();
                 Cube block = driver.Game.Components.OfType<Cube>().OrderByDescending(cube => cube.Position.Z).First();
+                Camera camera = GameDriver.Field<Camera>(driver.Game, "camera");
+                Vector3 centre = driver.Game.GraphicsDevice.Viewport.Project(block.Position, camera.Projection, camera.View, Matrix.Identity);
+                Color[] middle = new Color[1];
+                driver.Game.GraphicsDevice.GetBackBufferData(new Rectangle((int)centre.X, (int)centre.Y, 1, 1), middle, 0, 1);
+                Assert.True(middle[0].R + middle[0].G + middle[0].B > 60, "the block draws " + middle[0]);
+
+                Ball ball = driver.Get<Ball>();
                 Push(ball, block.Position + new Vector3(0, 0, 4), 3);
                 driver.Frames(30);
                 Assert.False(match.collisionCubes.IsStationary());

@@ -342,7 +342,7 @@ namespace AnimatedGoal
             GraphicsDevice.SetVertexBuffer(vb);
             GraphicsDevice.Indices = ib;
             
-            effect.Techniques[0].Passes[0].Apply();
+            effect.CurrentTechnique.Passes[0].Apply();
                         
             Game.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, vb.VertexCount, 0, ib.IndexCount / 3);
 

@@ -216,14 +216,12 @@ namespace Fireworks
             // put into 2d render target
             GraphicsDevice.SetRenderTarget(renderTarget);
             GraphicsDevice.Clear(Color.Black);
-            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
-            fadeEffect.CurrentTechnique.Passes[0].Apply();
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, fadeEffect);
             spriteBatch.Draw(tex[curTex], new Rectangle(0, 0, 64, 64), Color.White);
             spriteBatch.End();
             GraphicsDevice.SetRenderTarget(null);
 
-            tex[curTex] = renderTarget;
-            tex[curTex].GetData<uint>(pix0);
+            renderTarget.GetData<uint>(pix0);
         }
 
         public override void Draw(GameTime gameTime)
