@@ -10,6 +10,8 @@ namespace PenaltyShootout.Tests
         static ScoreManager Kick(GameDriver driver, Match match, int aimFrames, int powerFrames)
         {
             driver.RunTo(match, "ChooseShotDirection");
+            // Calm, as the item wheel's doubled wind can carry a wide shot 8 m back into the goal.
+            GameDriver.Field<Wind>(match, "wind").MultiplySpeed(0);
             driver.Hold(Keys.Left, aimFrames);
             driver.RunTo(match, "Idle");
             driver.Frames(powerFrames);
