@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using Lutas.GUI;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -42,6 +43,8 @@ namespace PenaltyShootout.Tests
             string name = test.GetType().FullName + "." + method;
             if (Environment.GetEnvironmentVariable("GAME_TEST") == name)
             {
+                // As Program.Main does, so that a second game window in the process finds the same GL library.
+                NativeLibrary.TryLoad("libGL.so.1", out _);
                 using (GameDriver driver = new GameDriver())
                     body(driver);
                 return;
