@@ -56,7 +56,7 @@ namespace Lutas
         public override void Draw(GameTime gameTime)
         {
             fps++;
-            if ((this.lastTime < gameTime.TotalGameTime.Seconds || this.lastTime >= 59))
+            if (this.lastTime != gameTime.TotalGameTime.Seconds)
             {
                 this.displayFPS.FormatScore(fps);
                 fps = 0;

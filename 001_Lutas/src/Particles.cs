@@ -56,7 +56,7 @@ namespace Lutas
                 particle.acceleration = acceleration;
                 particle.stopPos = stopPos;
 
-                particle.startLifeTime = particle.lifeTime = minLife + (float)random.NextDouble() * maxLife;
+                particle.startLifeTime = particle.lifeTime = minLife + (float)random.NextDouble() * (maxLife - minLife);
                 particle.rotationVelocity = (float) random.NextDouble() * MathHelper.PiOver2 - MathHelper.PiOver4;
 
                 particle.alive = true;
@@ -94,6 +94,8 @@ namespace Lutas
         {
             activeParticles.Clear();
             freeParticles.Clear();
+            if (spriteBatch != null)
+                spriteBatch.Dispose();
 
             base.Dispose(disposing);
         }

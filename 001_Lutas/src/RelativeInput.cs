@@ -35,7 +35,7 @@ namespace Lutas
         /// </summary>
         public Direction direction { get; private set; }
 
-        int thumbDown;
+        int thumbDown = -1;
         /// <summary>
         /// Normalized coordinates of the user's thumb pressed on the joystick.
         /// </summary>

@@ -86,7 +86,7 @@ namespace Lutas
         }
 
         /// <summary>
-        /// 获取某一个按键是否被按下。这个按键被按下以后立刻会被设置为“未被按下”。
+        /// 获取某一个按键是否被按下。这个按键被按下以后，松开之前不会再次报告为“被按下”。
         /// </summary>
         /// <param name="action">按键。</param>
         /// <param name="controllerID">按下此按键的控制器ID</param>
@@ -107,7 +107,7 @@ namespace Lutas
             if (kp.wasKeyReleased && kp.isKeyDown)
             {
                 controllerID = kp.lastInteractedControllerID;
-                kp.isKeyDown = false;
+                kp.wasKeyReleased = false;
                 return true;
             }
             return false;

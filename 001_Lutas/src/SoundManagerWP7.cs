@@ -42,6 +42,7 @@ namespace Lutas {
             if (instances.Count > 10)
             {//remove oldest instance if there are too many
                 instances[0].Stop();
+                instances[0].Dispose();
                 instances.RemoveAt(0);
             }
 
@@ -64,7 +65,7 @@ namespace Lutas {
                 return;
 
             music = music.ToLower();
-            if(dictSongs[music] != null)
+            if(dictSongs.ContainsKey(music) && dictSongs[music] != null)
                 Play(dictSongs[music]);
         }
 

@@ -158,6 +158,7 @@ namespace Lutas
                     return;
 
                 string[] lines = TextDrawer.TextToLines(text);
+                float lineSpacing = font.LineSpacing * scale;
 
                 TextToDraw[] textToDraw = new TextToDraw[lines.Length];
 
@@ -169,7 +170,7 @@ namespace Lutas
                     {
                         textToDraw[i] = new TextToDraw();
                         textToDraw[i].x = dest.X;
-                        textToDraw[i].y = dest.Y + i * font.LineSpacing;
+                        textToDraw[i].y = dest.Y + (int)(i * lineSpacing);
                         textToDraw[i].text = lines[i];
                         textToDraw[i].color = color;
                         textToDraw[i].offset = font.MeasureString(lines[i]) / 2.0f;
@@ -181,8 +182,8 @@ namespace Lutas
                     {
                         Vector2 size = font.MeasureString(lines[i]);
                         textToDraw[i] = new TextToDraw();
-                        textToDraw[i].x = dest.X + dest.Width / 2 - (int)(size.X / 2.0f);
-                        textToDraw[i].y = dest.Y + i * font.LineSpacing;
+                        textToDraw[i].x = dest.X + dest.Width / 2 - (int)(size.X * scale / 2.0f);
+                        textToDraw[i].y = dest.Y + (int)(i * lineSpacing);
                         textToDraw[i].text = lines[i];
                         textToDraw[i].color = color;
                         textToDraw[i].offset = size / 2.0f;
@@ -194,8 +195,8 @@ namespace Lutas
                     {
                         Vector2 size = font.MeasureString(lines[i]);
                         textToDraw[i] = new TextToDraw();
-                        textToDraw[i].x = dest.Right - (int)size.X;
-                        textToDraw[i].y = dest.Y + i * font.LineSpacing;
+                        textToDraw[i].x = dest.Right - (int)(size.X * scale);
+                        textToDraw[i].y = dest.Y + (int)(i * lineSpacing);
                         textToDraw[i].text = lines[i];
                         textToDraw[i].color = color;
                         textToDraw[i].offset = size / 2.0f;
@@ -209,7 +210,7 @@ namespace Lutas
                     for (int i = 0; i < lines.Length; i++)
                     {
                         Vector2 size = font.MeasureString(lines[i]);
-                        textToDraw[i].y = dest.Y + dest.Height / 2 - lines.Length * font.LineSpacing / 2 + i * font.LineSpacing;
+                        textToDraw[i].y = dest.Y + dest.Height / 2 - (int)(lines.Length * lineSpacing / 2) + (int)(i * lineSpacing);
                         textToDraw[i].offset.Y = size.Y / 2.0f;
                     }
                 }
@@ -218,7 +219,7 @@ namespace Lutas
                     for (int i = 0; i < lines.Length; i++)
                     {
                         Vector2 size = font.MeasureString(lines[i]);
-                        textToDraw[i].y = dest.Bottom - (lines.Length - i) * font.LineSpacing;
+                        textToDraw[i].y = dest.Bottom - (int)((lines.Length - i) * lineSpacing);
                         textToDraw[i].offset.Y = size.Y / 2.0f;
                     }
                 }
@@ -230,7 +231,7 @@ namespace Lutas
                     if (drawFromOrigin == false)
                         textToDraw[i].offset = Vector2.Zero;
 
-                    batch.DrawString(font, textToDraw[i].text, new Vector2(textToDraw[i].x, textToDraw[i].y) + textToDraw[i].offset, textToDraw[i].color, 0f, textToDraw[i].offset, scale, SpriteEffects.None, 1f);
+                    batch.DrawString(font, textToDraw[i].text, new Vector2(textToDraw[i].x, textToDraw[i].y) + textToDraw[i].offset * scale, textToDraw[i].color, 0f, textToDraw[i].offset, scale, SpriteEffects.None, 1f);
                 }
             }
 

@@ -267,6 +267,7 @@ namespace PenaltyShootout
 				return description.BodyType;
 			}
 
+			LoadingAsync = true;
 			AvatarDescription.BeginGetFromGamer(Gamer.SignedInGamers[(PlayerIndex)index], LoadGamerAvatar, null);
 
 			playerIndex = index;
@@ -277,7 +278,6 @@ namespace PenaltyShootout
 		void LoadGamerAvatar(IAsyncResult result)
 		{
 			description = AvatarDescription.EndGetFromGamer(result);
-			LoadingAsync = false;
 			if (description.IsValid)
 			{
 				renderer = new AvatarRenderer(description);
@@ -288,12 +288,14 @@ namespace PenaltyShootout
 			}
 
 			animation = GetAnimationPreset(preset);
+			// Cleared last, so the game thread never sees no renderer and no pending load.
+			LoadingAsync = false;
 		}
 
-		bool LoadingAsync = false;
+		volatile bool LoadingAsync = false;
 		private void CheckAvatarLoaded()
 		{
-			if (renderer == null && playerIndex != -1 && LoadingAsync == false)
+			if (LoadingAsync == false && renderer == null && playerIndex != -1)
 			{
 				// loaded asynchronously as it can take a while
 				try
@@ -304,6 +306,9 @@ namespace PenaltyShootout
 				}
 				catch
 				{
+					// The gamer's avatar can't be asked for (e.g. signed out): use a random one, as
+					// LoadGamerAvatar does for an invalid one, rather than asking again every frame.
+					renderer = new AvatarRenderer(AvatarDescription.CreateRandom(), true);
 					LoadingAsync = false;
 				}
 			}

@@ -251,10 +251,10 @@ namespace PenaltyShootout
 
                 foreach (var balloon in balloons.Value)
                 {
-                    // Scale is applied on X only, and the bob offset is added to Y before the
+                    // Scale is applied uniformly, and the bob offset is added to Y before the
                     // translation.
                     effect.World =
-                        Matrix.CreateScale(balloon.scale, 1f, 1f) *
+                        Matrix.CreateScale(balloon.scale) *
                         Matrix.CreateTranslation(balloon.position + new Vector3(0f, balloon.offset, 0f));
 
                     model.Meshes[0].Draw();

@@ -38,6 +38,7 @@ namespace PenaltyShootout
 
         Double nextUpdate;
         Double displayTime;
+        Boolean resizing;
 
         public static Texture2D Background;
         public NoAllocString Text;
@@ -144,6 +145,7 @@ namespace PenaltyShootout
 
             if (destSize.Width < size.Width)
             {
+                resizing = true;
                 state = State.ShrinkHeight;
             }
             else
@@ -156,6 +158,7 @@ namespace PenaltyShootout
 
         public void Hide()
         {    
+            resizing = false;
             if (state != State.Hidden)
             {
                 state = State.ShrinkHeight;
@@ -206,7 +209,7 @@ namespace PenaltyShootout
                     case State.ExpandWidth:
                         size.Width++;
 
-                        if (size.Width == destSize.Width)
+                        if (size.Width >= destSize.Width)
                         {
                             state = State.ExpandHeight;
                         }
@@ -214,7 +217,7 @@ namespace PenaltyShootout
                     case State.ExpandHeight:
                         size.Height++;
 
-                        if (size.Height == destSize.Height)
+                        if (size.Height >= destSize.Height)
                         {
                             state = State.None;
                         }
@@ -234,7 +237,8 @@ namespace PenaltyShootout
                         if (size.Width <= minSize.Width)
                         {
                             size.Width = minSize.Width;
-                            state = State.Hidden;
+                            state = resizing ? State.ExpandWidth : State.Hidden;
+                            resizing = false;
                         }
                         break;
 

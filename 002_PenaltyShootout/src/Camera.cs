@@ -399,7 +399,7 @@ namespace PenaltyShootout
             if (step > 1)
             {
                 step = 1;
-                cameraFinalTarget = cameraDestPosition;
+                cameraFinalTarget = cameraPosition + Vector3.Transform(new Vector3(0, 0, -1), cameraRotation);
 
                 updownRot = updownRotDest;
                 leftrightRot = leftrightRotDest;

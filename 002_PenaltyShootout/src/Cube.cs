@@ -374,7 +374,7 @@ namespace PenaltyShootout
         {
             // Detaches the handler that the CollisionCallback setter added to the skin.
             if (collCallback != null)
-                collision.callbackFn -= collCallback.Invoke;
+                collision.callbackFn -= collCallback;
             base.UnloadContent();
         }
         #endregion

@@ -187,6 +187,8 @@ namespace PenaltyShootout
         }
         public override void Dispose()
         {
+            if (texOverlay != null)
+                texOverlay.Dispose();
             base.Dispose();
         }
 

@@ -57,9 +57,9 @@ namespace PenaltyShootout
                 // Sleeping bodies are woken so the pushing force takes effect this step.
                 collidee.Owner.SetActive();
 
-                // Example with radius 10 and force 500, for a body 4 away: 500 × |1 − 4/10| = 300
-                // along the outward direction.
-                collidee.Owner.AddWorldForce(dir * force * (float)Math.Abs(1d - dist/radius));
+                // Example with radius 10 and force 500, for a body 4 away: 500 × (1 − 4/10) = 300
+                // along the outward direction; a body whose centre lies beyond the radius gets none.
+                collidee.Owner.AddWorldForce(dir * force * (float)Math.Max(0d, 1d - dist/radius));
             }
 
             return false;

@@ -48,7 +48,7 @@ namespace PenaltyShootout
                     gamePadState.ThumbSticks.Left.X >= perTolerance);
             }
             // Left Y
-            else if (((int)button & (int)Buttons.LeftThumbstickDown) == (int)Buttons.LeftThumbstickDown)
+            if (((int)button & (int)Buttons.LeftThumbstickDown) == (int)Buttons.LeftThumbstickDown)
             {
                 directionCheckCount++;
                 directionCheckSuccess += Convert.ToInt32(
@@ -61,7 +61,7 @@ namespace PenaltyShootout
                     gamePadState.ThumbSticks.Left.Y >= perTolerance);
             }
             // Right X
-            else if (((int)button & (int)Buttons.RightThumbstickLeft) == (int)Buttons.RightThumbstickLeft)
+            if (((int)button & (int)Buttons.RightThumbstickLeft) == (int)Buttons.RightThumbstickLeft)
             {
                 directionCheckCount++;
                 directionCheckSuccess += Convert.ToInt32(
@@ -74,7 +74,7 @@ namespace PenaltyShootout
                     gamePadState.ThumbSticks.Right.X >= perTolerance);
             }
             // Right Y
-            else if (((int)button & (int)Buttons.RightThumbstickDown) == (int)Buttons.RightThumbstickDown)
+            if (((int)button & (int)Buttons.RightThumbstickDown) == (int)Buttons.RightThumbstickDown)
             {
                 directionCheckCount++;
                 directionCheckSuccess += Convert.ToInt32(
@@ -87,14 +87,14 @@ namespace PenaltyShootout
                     gamePadState.ThumbSticks.Right.Y >= perTolerance);
             }
             // Left trigger
-            else if (((int)button & (int)Buttons.LeftTrigger) == (int)Buttons.LeftTrigger)
+            if (((int)button & (int)Buttons.LeftTrigger) == (int)Buttons.LeftTrigger)
             {
                 directionCheckCount++;
                 directionCheckSuccess += Convert.ToInt32(
                     gamePadState.Triggers.Left >= perTolerance);
             }
             // Right trigger
-            else if (((int)button & (int)Buttons.RightTrigger) == (int)Buttons.RightTrigger)
+            if (((int)button & (int)Buttons.RightTrigger) == (int)Buttons.RightTrigger)
             {
                 directionCheckCount++;
                 directionCheckSuccess += Convert.ToInt32(

@@ -139,11 +139,15 @@ namespace PenaltyShootout
 				}
 			}
 			
+			if(spriteBatch != null)
+				spriteBatch.Dispose();
 			base.Dispose(disposing);
 		}
 		
 		public void FinishDisplaying()
 		{
+			Game.Components.Remove(button);
+			Game.Components.Remove(buyNowButton);
 			state = State.Shrink;
 		}
 		

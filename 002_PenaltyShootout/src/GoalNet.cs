@@ -64,8 +64,8 @@ namespace PenaltyShootout
                     oldPos[index] = vertices[index].Position;
                 }
             }
-            Vector3 corner1 = Vector3.Transform(new Vector3(topCorner.X, -topCorner.Y, -2), world);
-            Vector3 corner2 = Vector3.Transform(new Vector3(-topCorner.X, topCorner.Y, 2), world);
+            Vector3 corner1 = Vector3.Transform(new Vector3(topCorner.X, topCorner.Y, -2), world);
+            Vector3 corner2 = Vector3.Transform(new Vector3(-topCorner.X, -topCorner.Y, 2), world);
             Bounds = new BoundingBox(corner1, corner2);
 
             vb = new VertexBuffer(Game.GraphicsDevice, typeof(VertexPositionNormalTexture), vertices.Length, BufferUsage.WriteOnly);

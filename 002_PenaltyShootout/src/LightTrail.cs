@@ -198,6 +198,7 @@ namespace PenaltyShootout
                 backParticleTime -= (float)gameTime.ElapsedGameTime.TotalMilliseconds;
                 if (backParticleTime < 0)
                 {
+                    RemovePoint();
                     backParticleTime = ParticleLifeTime;
                 }
             }
@@ -234,13 +235,15 @@ namespace PenaltyShootout
             }
             else if (this.back > this.front)
             {
-                this.Game.GraphicsDevice.DrawIndexedPrimitives(
-                    PrimitiveType.TriangleList,
-                    0,
-                    0,
-                    this.vb.VertexCount,
-                    0,
-                    (this.front + 1) * 2);
+                // Slots 0 to front - 1 hold points; slot front is the next to be written.
+                if (this.front > 0)
+                    this.Game.GraphicsDevice.DrawIndexedPrimitives(
+                        PrimitiveType.TriangleList,
+                        0,
+                        0,
+                        this.vb.VertexCount,
+                        0,
+                        this.front * 2);
 
                 this.Game.GraphicsDevice.DrawIndexedPrimitives(
                     PrimitiveType.TriangleList,

@@ -263,7 +263,7 @@ namespace PenaltyShootout
             velocity += acceleration * time;
             position += velocity * time;
 
-            if (position.Y < destination.Y - 300 && acceleration.Y > 0)
+            if (position.Y < destination.Y - 300 && acceleration.Y < 0)
             {
                 acceleration.Y *= -1;
             }

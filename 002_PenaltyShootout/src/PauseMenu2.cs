@@ -301,7 +301,7 @@ namespace PenaltyShootout
             position += velocity * time;
             // The vertical pull reverses above destination minus 300 or below destination plus
             // 1500, so the menu swings around its target until Enter catches it.
-            if (position.Y < destination.Y - 300 && acceleration.Y > 0)
+            if (position.Y < destination.Y - 300 && acceleration.Y < 0)
                 acceleration.Y *= -1.0f;
             if (position.Y > destination.Y + 1500 && acceleration.Y < 0)
                 acceleration.Y *= -1.0f;

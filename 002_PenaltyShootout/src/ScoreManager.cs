@@ -248,6 +248,8 @@ namespace PenaltyShootout
                     var s = new Score(type, scoreBubbles[curBubble]);
                     s.AddScore(score);
                     s.attached = body;
+                    s.bubble.WorldPos = position;
+                    s.bubble.Show();
                     this.lstScores.Add(s);
 
                     curBubble++;

@@ -86,7 +86,7 @@ namespace PenaltyShootout
                 case Alignment.Left:
                     drawVector.X = drawVector.X + digitCount * spacing; break;
                 case Alignment.Right:
-                    drawVector.X = rect.Right - spacing; break;
+                    drawVector.X = rect.Right; break;
                 case Alignment.Centre:
                     drawVector.X = (rect.Right + rect.Left) / 2 + (digitCount - 1) * spacing / 2f; break;
             }

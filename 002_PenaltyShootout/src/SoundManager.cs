@@ -89,7 +89,7 @@ namespace PenaltyShootout
 			}
 			if (SaveData.data.musicOn)
 			{
-				curMusic = sndMusic.GetCue("LevelMusic");
+				curMusic = sndInGame.GetCue("LevelMusic");
 				curMusic.Play();
 			}
 		}

@@ -43,13 +43,14 @@ namespace Lutas.Extensions
         public static void RescaleMesh(this Model model, float scale)
         {
             Matrix[] transforms = new Matrix[model.Bones.Count];
-            model.CopyAbsoluteBoneTransformsTo(transforms);
+            model.CopyBoneTransformsTo(transforms);
 
             Matrix scaleMatrix = Matrix.CreateScale(scale);
 
             for (int i = 0; i < transforms.Length; i++)
             {
-                transforms[i] *= scaleMatrix;
+                if (model.Bones[i].Parent == null)
+                    transforms[i] *= scaleMatrix;
             }
 
             model.CopyBoneTransformsFrom(transforms);

@@ -98,6 +98,12 @@ namespace Lutas.GUI
             dictScreens.Clear();
             previousScreens.Clear();
             nextScreens.Clear();
+            if (transition is System.IDisposable)
+                ((System.IDisposable)transition).Dispose();
+            if (content != null)
+                content.Unload();
+            if (spriteBatch != null)
+                spriteBatch.Dispose();
             
             base.Dispose(disposing);
         }

@@ -69,6 +69,7 @@ namespace Lutas.GUI
         public void Reset()
         {
             Value = Start;
+            prevLocation = Start;
             curAction = -1;
             curActionTimeLeft = 0;
         }
@@ -102,7 +103,7 @@ namespace Lutas.GUI
                     if (actions[curAction].type == ActionType.Loop)
                         curAction = loopLocation;
 
-                    prevTimeLeft = curActionTimeLeft;
+                    prevTimeLeft = actions[curAction].time;
                     curActionTimeLeft = actions[curAction].time - milliseconds;
                 }
 

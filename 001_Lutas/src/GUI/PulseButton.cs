@@ -169,5 +169,12 @@ namespace Lutas.GUI
             spriteBatch.End();
             base.Draw(gameTime);
         }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (spriteBatch != null)
+                spriteBatch.Dispose();
+            base.Dispose(disposing);
+        }
     }
 }

@@ -96,7 +96,7 @@ namespace Lutas.GUI
 
         public virtual void Dispose()
         { 
-            
+            RemovePulseButtons();
         }
     }
 }

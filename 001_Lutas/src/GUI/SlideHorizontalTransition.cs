@@ -4,7 +4,7 @@ using Microsoft.Xna.Framework.Graphics;
 
 namespace Lutas.GUI
 {
-    public class SlideHorizontalTransition : ScreenTransition
+    public class SlideHorizontalTransition : ScreenTransition, System.IDisposable
     {
         RenderTarget2D rt;
         Game game;
@@ -131,6 +131,12 @@ namespace Lutas.GUI
             }
 
             base.Draw(spriteBatch);
+        }
+
+        public void Dispose()
+        {
+            rt.Dispose();
+            spriteBatch.Dispose();
         }
     }
 }

@@ -7,7 +7,7 @@ using Microsoft.Xna.Framework.Media;
 
 namespace Lutas.GUI
 {
-    public class SlideVerticalTransition : ScreenTransition
+    public class SlideVerticalTransition : ScreenTransition, System.IDisposable
     {
         RenderTarget2D rt;
         Game game;
@@ -113,6 +113,11 @@ namespace Lutas.GUI
             if (this.state== Transition.MoveDown&&this.PreviousScreen!=null)
                 PreviousScreen.Draw(spriteBatch);
             base.Draw(spriteBatch);
+        }
+        public void Dispose()
+        {
+            this.rt.Dispose();
+            this.spriteBatch.Dispose();
         }
     }
 }

@@ -359,6 +359,11 @@ namespace Lutas.Helpers
 
         public void AppendNumber(float number, int decimal_points)
         {
+            if (number < 0)
+            {
+                m_StringBuilder.Append('-');
+                number = -number;
+            }
             AppendNumber((int)number, 1);
             if (decimal_points > 0)
             {
@@ -373,7 +378,7 @@ namespace Lutas.Helpers
                 decimal_part *= (float)Math.Pow((double)10, (double)decimal_points);
                 decimal_part = Math.Abs(decimal_part);
               
-                if (decimal_part > 0) 
+                if (decimal_part >= 0) 
                 {
 
                     AppendNumber((int)decimal_part, decimal_points);

@@ -130,6 +130,14 @@ namespace Lutas.Transition
             {
                 this.overlay.Dispose();
             }
+            if (this.spriteBatch != null)
+            {
+                this.spriteBatch.Dispose();
+            }
+            if (this.content != null)
+            {
+                this.content.Unload();
+            }
 
             base.Dispose(disposing);
         }

@@ -458,7 +458,7 @@ namespace PenaltyShootout.Menu
             spriteBatch.Draw(controlLeft, new Vector2(rect.Left - 36, 580), Color.White);
             spriteBatch.Draw(texBack, new Vector2(352, 580), Color.White);
 
-            spriteBatch.Draw(controlLeft, new Vector2(rect.Right - controlRight.Width + 36 + 88, 580), Color.White);
+            spriteBatch.Draw(controlRight, new Vector2(rect.Right - controlRight.Width + 36 + 88, 580), Color.White);
             spriteBatch.Draw(texContinue, new Vector2(848, 580), Color.White);
 
             spriteBatch.End();

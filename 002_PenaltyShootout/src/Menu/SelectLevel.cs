@@ -777,7 +777,7 @@ namespace PenaltyShootout.Menu
             spriteBatch.Draw(texBack
                 , new Vector2(352,
                     580), Color.White);
-            spriteBatch.Draw(controlLeft, new Vector2(center.Right - controlRight.Width + 36
+            spriteBatch.Draw(controlRight, new Vector2(center.Right - controlRight.Width + 36
                 + 80 + 8, 580), Color.White);
             spriteBatch.Draw(texContinue, new Vector2(848, 580), Color.White);
 
