@@ -23,6 +23,28 @@ namespace PenaltyShootout.Tests
         }
 
         [Fact]
+        public void ABubbleGrowsToItsSizeAndShrinksToASmallerOne()
+        {
+            GameDriver.Run(this, driver =>
+            {
+                GameTime step = new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(100));
+                BubbleBoard empty = new BubbleBoard(driver.Game, null), bubble = new BubbleBoard(driver.Game, null, new Rectangle(0, 0, 200, 100));
+                empty.Show();
+                bubble.Show();
+                for (int i = 0; i < 20; i++)
+                {
+                    empty.Update(step);
+                    bubble.Update(step);
+                }
+                Assert.Equal((BubbleBoard.State.None, BubbleBoard.State.None), (empty.CurrentState, bubble.CurrentState));
+                bubble.SetSize(new Rectangle(0, 0, 100, 50));
+                for (int i = 0; i < 20; i++)
+                    bubble.Update(step);
+                Assert.Equal((BubbleBoard.State.None, new Rectangle(0, 0, 100, 50)), (bubble.CurrentState, GameDriver.Field<Rectangle>(bubble, "size")));
+            });
+        }
+
+        [Fact]
         public void TheChosenSpotPlacesTheBallAndSetsTheShotsMultiplier()
         {
             GameDriver.Run(this, driver =>

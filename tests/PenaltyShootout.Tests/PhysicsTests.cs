@@ -40,6 +40,8 @@ namespace PenaltyShootout.Tests
                 driver.Frames(30);
                 Assert.True(score.ContainsScoreType(ScoreManager.ScoreType.ItsGood));
                 Assert.True(driver.Get<Ball>().Position.Z < -56);
+                // The trail's oldest points fade out while the ball flies.
+                Assert.True(GameDriver.Field<int>(GameDriver.Field<LightTrail>(match, "lightTrail"), "back") > 0);
             });
         }
 
@@ -70,6 +72,8 @@ namespace PenaltyShootout.Tests
                 driver.Frames(60);
                 Assert.True(score.ContainsScoreType(ScoreManager.ScoreType.HitThePost));
                 Assert.False(score.ContainsScoreType(ScoreManager.ScoreType.BoxHit));
+                // The award's bubble shows, from the pool that leaves out air time's and crowd surf's.
+                Assert.Contains(GameDriver.Field<BubbleBoard[]>(score, "scoreBubbles").Take(18), bubble => bubble.CurrentState != BubbleBoard.State.Hidden);
 
                 // Straight at the nearest block.
                 Cube block = driver.Game.Components.OfType<Cube>().OrderByDescending(cube => cube.Position.Z).First();
