@@ -199,6 +199,12 @@ namespace PenaltyShootout
 			base.LoadContent();
 		}
 
+		protected override void UnloadContent()
+		{
+			content.Unload();
+			base.UnloadContent();
+		}
+
 		protected Vector3 SetMass(float mass)
 		{
 			return Vector3.Zero;
@@ -256,6 +262,12 @@ namespace PenaltyShootout
 
 		public AvatarBodyType ReloadAvatar(int index) // external function
 		{
+			if (renderer != null)
+			{
+				renderer.Dispose();
+				renderer = null;
+			}
+
 			if (index == -1 || Gamer.SignedInGamers[(PlayerIndex)index] == null)
 			{
 				description = AvatarDescription.CreateRandom();

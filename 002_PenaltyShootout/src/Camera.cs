@@ -315,7 +315,7 @@ namespace PenaltyShootout
 
                 if (follow.MatchUpDownRotation)
                     updownRotDest = (float)Math.Atan2(deltaY, 
-                        Math.Abs(deltaZ));
+                        Math.Sqrt(deltaX * deltaX + deltaZ * deltaZ));
             }
         }
         #endregion

@@ -90,6 +90,13 @@ namespace PenaltyShootout
             base.Initialize();
         }
 
+        protected override void UnloadContent()
+        {
+            content.Unload();
+            spriteBatch.Dispose();
+            base.UnloadContent();
+        }
+
         public override void Update(GameTime gameTime)
         {
             if (background != null)
@@ -100,7 +107,7 @@ namespace PenaltyShootout
 
             for (int i = 0; i < 4; i++)
             {
-                if (Input.GP[i].IsConnected)
+                if (state == State.Showing && Input.GP[i].IsConnected)
                     if (Input.GP[i].Buttons.B == ButtonState.Pressed ||
                         Input.GP[i].Buttons.Back == ButtonState.Pressed)
                     {

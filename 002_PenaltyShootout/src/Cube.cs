@@ -210,8 +210,8 @@ namespace PenaltyShootout
 
             Vector3 topNormal  = new Vector3(0.0f, 0.0f, -1.0f);
             Vector3 botNormal  = new Vector3(0.0f, 0.0f, 1.0f);
-            Vector3 leftNormal = new Vector3(0.0f, -1.0f, 0.0f);
-            Vector3 rightNormal= new Vector3(0.0f, 1.0f, 0.0f);
+            Vector3 leftNormal = new Vector3(0.0f, 1.0f, 0.0f);
+            Vector3 rightNormal= new Vector3(0.0f, -1.0f, 0.0f);
             Vector3 frntNormal = new Vector3(-1.0f, 0.0f, 0.0f);
             Vector3 backNormal = new Vector3(1.0f, 0.0f, 0.0f);
 

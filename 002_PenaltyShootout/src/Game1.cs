@@ -132,6 +132,7 @@ namespace PenaltyShootout
             if (credits != null && credits.CurrentState == Credits.State.Finished)
             {
                 Components.Remove(credits);
+                credits.Dispose();
                 credits = null;
                 ShowMenu("MainMenu");
             }

@@ -54,6 +54,7 @@ namespace PenaltyShootout
             this.camera = camera;
             this.numSections = numSections;
             this.numSegments = numSegments;
+            RadiusSquared = size.X * size.X;
 
             Animate = true;
         }
@@ -183,7 +184,7 @@ namespace PenaltyShootout
             }
             else 
             {
-                effect.Parameters["Time"].SetValue(0);
+                effect.Parameters["Time"].SetValue(0f);
             }
 
             GraphicsDevice.RasterizerState = RasterizerState.CullNone;

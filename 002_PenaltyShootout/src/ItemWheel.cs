@@ -259,7 +259,7 @@ namespace PenaltyShootout
 					if(nextFlash < 0f)
 					{
 						displayHighlight = !displayHighlight;
-						nextFlash = FlashWaitTime - nextFlash;
+						nextFlash = FlashWaitTime + nextFlash;
 					}
 					if(waitTime < 0f)
 					{
@@ -283,7 +283,7 @@ namespace PenaltyShootout
 			timeToNext -= elapsedMillis;
 			if(timeToNext < 0f)
 			{
-				timeToNext = spinSpeed - timeToNext;
+				timeToNext = spinSpeed + timeToNext;
 				selectedItem++;
 				
 				if(selectedItem >= NumSelectedItems)

@@ -50,7 +50,7 @@ namespace PenaltyShootout
 
             this.size = size;
 
-            SetupTrailEffect(true);
+            SetupTrailEffect(alphaEdges);
 
             ParticleLifeTime = 50.0f;
 

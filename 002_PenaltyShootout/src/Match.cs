@@ -408,6 +408,10 @@ namespace PenaltyShootout
             Game.Components.Remove(gui);
             Game.Components.Remove(gui2);
             Game.Components.Remove(pauseGUI);
+            content.Unload();
+            spriteBatch.Dispose();
+            matchInfoTexture.Dispose();
+            renderTarget.Dispose();
             base.UnloadContent();
         }
 
@@ -953,6 +957,8 @@ namespace PenaltyShootout
                     multiplierBubbleText.Clear();
                     multiplierBubbleText.Append(scored.MultiplierValue);
                     multiplierBubbleText.Append("x");
+                    multiplierBubble.Text = multiplierBubbleText;
+                    multiplierBubble.Show();
                 }
             }
 

@@ -115,6 +115,8 @@ namespace PenaltyShootout
                 part.NumVertices,
                 VertexPositionNormalTexture.VertexDeclaration.VertexStride);
 
+            // This part's indices count from its own first vertex, which follows the earlier parts'.
+            int firstVertex = lstVerts.Count;
             lstVerts.Capacity += part.NumVertices;
 
             foreach (VertexPositionNormalTexture vert in vertList)
@@ -136,15 +138,15 @@ namespace PenaltyShootout
                 TriangleVertexIndices tvi = new TriangleVertexIndices();
                 if (flip)
                 {
-                    tvi.I0 = indices[i + 0];
-                    tvi.I1 = indices[i + 1];
-                    tvi.I2 = indices[i + 2];
+                    tvi.I0 = firstVertex + indices[i + 0];
+                    tvi.I1 = firstVertex + indices[i + 1];
+                    tvi.I2 = firstVertex + indices[i + 2];
                 }
                 else
                 {
-                    tvi.I0 = indices[i + 2];
-                    tvi.I1 = indices[i + 1];
-                    tvi.I2 = indices[i + 0];
+                    tvi.I0 = firstVertex + indices[i + 2];
+                    tvi.I1 = firstVertex + indices[i + 1];
+                    tvi.I2 = firstVertex + indices[i + 0];
                 }
                 lstIndices.Add(tvi);
             }
@@ -174,8 +176,8 @@ namespace PenaltyShootout
                     GetExtents(ref vertList);
                 }
 
-                Vector3.Transform(min, transform);
-                Vector3.Transform(max, transform);
+                min = Vector3.Transform(min, transform);
+                max = Vector3.Transform(max, transform);
             }
 
             public void GetExtents(ref VertexPositionNormalTexture[] verts)

@@ -272,7 +272,24 @@ namespace PenaltyShootout
             if (!res.IsCompleted)
                 return;
 
-            StorageContainer container = storage.EndOpenContainer(res);
+            StorageContainer container;
+
+            try
+            {
+                container = storage.EndOpenContainer(res);
+            }
+            catch (InvalidOperationException)
+            {
+                if (Game.Components.Contains(saveDataInfobox))
+                {
+                    saveDataInfobox.FinishDisplaying();
+                    saveDataInfobox = null;
+                }
+
+                active = false;
+                return;
+            }
+
             res.AsyncWaitHandle.Close();
 
             try

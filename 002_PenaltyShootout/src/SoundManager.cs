@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Microsoft.Xna.Framework.Audio;
 
 namespace PenaltyShootout
@@ -14,6 +15,8 @@ namespace PenaltyShootout
 		private SoundBank sndInGame, sndMusic;
 		Cue menuMusic;
 		Cue curMusic;
+		// The last cue that PlaySound started for each sound, for StopSound to stop.
+		Dictionary<string, Cue> playingSounds = new Dictionary<string, Cue>();
         private bool enabled;
 
 		public static SoundManager Get()
@@ -46,14 +49,16 @@ namespace PenaltyShootout
         {
 			if (SaveData.data.soundOn)
 			{
-				sndInGame.PlayCue( wave);
+				Cue cue = sndInGame.GetCue(wave);
+				cue.Play();
+				playingSounds[wave] = cue;
 			}
         }
 
 		public void StopSound(string wave)
 		{
-			Cue cur = sndInGame.GetCue(wave);
-			if (cur != null)
+			Cue cur;
+			if (playingSounds.TryGetValue(wave, out cur))
 			{
 				cur.Stop(AudioStopOptions.AsAuthored);
 			}
@@ -86,6 +91,8 @@ namespace PenaltyShootout
 			if(menuMusic != null && menuMusic.IsPlaying)
 			{
 				menuMusic.Stop(AudioStopOptions.AsAuthored);
+				// A stopped cue can't be played again: PlayMenuMusic gets a fresh one.
+				menuMusic = null;
 			}
 			if (SaveData.data.musicOn)
 			{

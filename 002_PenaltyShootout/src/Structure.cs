@@ -44,7 +44,8 @@ namespace PenaltyShootout
                     AddCube(new Vector3(i * bSize + SPos.X, yPos, SPos.Z), size, rnd.RandomColour());
                     AddCube(new Vector3(i * bSize + SPos.X, yPos, (MaxZ - 1) * bSize + SPos.Z), size, rnd.RandomColour());
                 }
-                for (int i = 0; i < MaxZ; i++)
+                // The first and last rows above hold the corners.
+                for (int i = 1; i < MaxZ - 1; i++)
                 {
                     AddCube(new Vector3(SPos.X, yPos, i * bSize + SPos.Z), size, rnd.RandomColour());
                     AddCube(new Vector3((MaxX - 1) * bSize + SPos.X, yPos, i * bSize + SPos.Z), size, rnd.RandomColour());
@@ -84,7 +85,7 @@ namespace PenaltyShootout
                 {
                     for (int x = -MaxX / 2; x < MaxX / 2 + 1; x++)
                     {
-                        AddCube(new Vector3(x * size.X - baseCentre.X, currY, z * size.Z - baseCentre.Z), 10f, Color.White);
+                        AddCube(new Vector3(x * size.X + baseCentre.X, currY, z * size.Z + baseCentre.Z), size, Color.White, CubeType.Dynamic);
                     }
                 }
                 currY += size.Y;
@@ -111,9 +112,10 @@ namespace PenaltyShootout
                 foreach (Cube j in i)
                 {
                     Game.Components.Remove(j);
+                    j.Remove();
                 }
+                i.Clear();
             }
-            this.listCubes.Clear();
         }
 
         /// <summary>

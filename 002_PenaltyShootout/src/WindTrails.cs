@@ -152,7 +152,7 @@ namespace PenaltyShootout
                     windTrails[i].Update(gameTime, windSpeed);
                 else if (rnd.Next(0, 60) == 1)
                 {
-                    WindTrail.Create(game, windTrails[currentTrail]);
+                    WindTrail.Create(game, windTrails[i]);
                     currentTrail++;
                     if (currentTrail >= MaxTrails)
                         currentTrail = 0;

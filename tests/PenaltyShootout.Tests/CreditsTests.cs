@@ -2,7 +2,10 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using Lutas;
+using Lutas.Transition;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using Xunit;
 
 namespace PenaltyShootout.Tests
@@ -40,8 +43,15 @@ namespace PenaltyShootout.Tests
                 driver.Frames(150);
                 Assert.True(picture.Average(pixel => pixel & 0xff) < 64);
 
-                // As pad B or Back ends them.
-                typeof(Credits).GetField("state", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(credits, Credits.State.Finished);
+                // Two players press B and Back at once: the credits end with one fade.
+                int fades = driver.Game.Components.OfType<FadeInOut>().Count();
+                InputManager.Input.Enabled = false;
+                InputManager.Input.GP[0] = new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, Buttons.B);
+                InputManager.Input.GP[1] = new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, Buttons.Back);
+                driver.Frames(1);
+                Assert.Equal(Credits.State.Finished, credits.CurrentState);
+                Assert.Equal(fades + 1, driver.Game.Components.OfType<FadeInOut>().Count());
+                InputManager.Input.Enabled = true;
                 driver.Frames(10);
                 Assert.Empty(driver.Game.Components.OfType<Credits>());
                 Assert.True(driver.Menu.Visible);

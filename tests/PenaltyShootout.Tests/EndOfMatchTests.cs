@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -57,8 +59,16 @@ namespace PenaltyShootout.Tests
                 Match again = driver.Get<Match>();
                 Assert.NotSame(match, again);
                 Assert.Equal(1, again.LevelNum);
+                // The match left behind has let go of its content and its drawing surfaces.
+                Assert.True(GameDriver.Field<Texture2D>(match, "texGoal").IsDisposed);
+                Assert.True(GameDriver.Field<RenderTarget2D>(match, "renderTarget").IsDisposed);
 
                 PlayToEndScreen(driver, again);
+                // The crowd that a match plays stops as the match ends.
+                SoundManager.instance.PlaySound("CrowdLoop");
+                Cue crowd = GameDriver.Field<List<Cue>>(GameDriver.Field<AudioEngine>(SoundManager.instance, "audio"), "ActiveCues").Last(cue => cue.Name == "CrowdLoop");
+                SoundManager.instance.StopSound("CrowdLoop");
+                Assert.True(crowd.IsStopped);
                 driver.Press(Keys.H);
                 driver.Frames(10);
                 Assert.Empty(driver.Game.Components.OfType<Match>());

@@ -23,6 +23,20 @@ namespace PenaltyShootout.Tests
         }
 
         [Fact]
+        public void TheCameraTurnsToFaceWhatItFollowsFromBesideIt()
+        {
+            GameDriver.Run(this, driver =>
+            {
+                driver.Frames(5);
+                Camera camera = GameDriver.Field<Camera>(driver.Game, "camera");
+                Vector3 from = new Vector3(30, 10, -30), at = new Vector3(0, 0, -30);
+                camera.SetFollowCamera(new StaticCamera(from, at));
+                driver.Frames(150);
+                Assert.True(Vector3.Dot(camera.Rotation.Forward, Vector3.Normalize(at - from)) > 0.99f, "the camera faces " + camera.Rotation.Forward);
+            });
+        }
+
+        [Fact]
         public void ABubbleGrowsToItsSizeAndShrinksToASmallerOne()
         {
             GameDriver.Run(this, driver =>

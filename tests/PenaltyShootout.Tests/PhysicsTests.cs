@@ -1,5 +1,9 @@
+using System.Collections.Generic;
 using System.Linq;
+using JigLibX.Geometry;
+using JigLibX.Physics;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -103,6 +107,48 @@ namespace PenaltyShootout.Tests
                 Assert.True(bounce > lowest + 0.1f);
                 Assert.False(ball.IsMoving);
                 Assert.InRange(ball.Position.Y, 0.05f, 0.15f);
+
+                // A mesh of two parts: the second part's triangles join the second part's vertices.
+                ModelMeshPart part = driver.Game.Content.Load<Model>("Stadium\\Pitch").Meshes.First(mesh => mesh.Name.StartsWith("physics_")).MeshParts[0];
+                Matrix transform = Matrix.Identity;
+                List<Vector3> vertices = new List<Vector3>();
+                List<TriangleVertexIndices> triangles = new List<TriangleVertexIndices>();
+                PhysicsHelpers.ConvertToPhysicsMesh(part, ref transform, ref vertices, ref triangles, false);
+                int firstVertices = vertices.Count, firstTriangles = triangles.Count;
+                PhysicsHelpers.ConvertToPhysicsMesh(part, ref transform, ref vertices, ref triangles, false);
+                Assert.Equal(triangles.Take(firstTriangles).Select(t => (t.I0 + firstVertices, t.I1 + firstVertices, t.I2 + firstVertices)),
+                    triangles.Skip(firstTriangles).Select(t => (t.I0, t.I1, t.I2)));
+            });
+        }
+
+        [Fact]
+        public void AStructureBuildsTowersAndPyramidsWhereAskedAndUnloadsToBeBuiltAgain()
+        {
+            GameDriver.Run(this, driver =>
+            {
+                Match match = driver.StartMatch(4);
+                driver.RunTo(match, "ChooseShotLocation");
+                Structure structure = match.collisionCubes;
+                List<Body> bodies = GameDriver.Field<List<Body>>(PhysicsSystem.CurrentPhysicsSystem, "bodies");
+                int levelBodies = bodies.Count, levelCubes = driver.Game.Components.OfType<Cube>().Count();
+                Assert.True(levelCubes > 0);
+                structure.Unload();
+                Assert.Empty(driver.Game.Components.OfType<Cube>());
+                Assert.Equal(levelBodies - levelCubes, bodies.Count);
+
+                // A tower three by four and two high: ten cubes round each layer, one to a place.
+                structure.AddTower(new Vector3(0, 1, -40), 3, 2, 4, 2);
+                Vector3[] tower = driver.Game.Components.OfType<Cube>().Select(cube => cube.StartPosition).ToArray();
+                Assert.Equal(20, tower.Length);
+                Assert.Equal(20, tower.Distinct().Count());
+                structure.Clear();
+
+                // A pyramid of three by three under one, of cubes of the given size round the given centre.
+                structure.MakePyramid(3, new Vector3(6, 1, -40), new Vector3(2));
+                Cube[] pyramid = driver.Game.Components.OfType<Cube>().ToArray();
+                Assert.Equal(10, pyramid.Length);
+                Assert.All(pyramid, cube => Assert.Equal(new Vector3(2), cube.Size));
+                Assert.Equal(new Vector3(6, 3, -40), pyramid.Last().StartPosition);
             });
         }
 
