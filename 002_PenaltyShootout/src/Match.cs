@@ -957,8 +957,6 @@ namespace PenaltyShootout
                     multiplierBubbleText.Clear();
                     multiplierBubbleText.Append(scored.MultiplierValue);
                     multiplierBubbleText.Append("x");
-                    multiplierBubble.Text = multiplierBubbleText;
-                    multiplierBubble.Show();
                 }
             }
 
