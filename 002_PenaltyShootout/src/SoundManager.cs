@@ -91,7 +91,7 @@ namespace PenaltyShootout
 			if(menuMusic != null && menuMusic.IsPlaying)
 			{
 				menuMusic.Stop(AudioStopOptions.AsAuthored);
-				// A stopped cue can't be played again: PlayMenuMusic gets a fresh one.
+				// Cleared, as StopMusic does, so that PlayMenuMusic fetches a fresh cue.
 				menuMusic = null;
 			}
 			if (SaveData.data.musicOn)
