@@ -115,7 +115,6 @@ namespace PenaltyShootout
         private const int MaxTrails = 8;
 
         WindTrail[] windTrails = new WindTrail[MaxTrails];
-        private int currentTrail = 0;
         private Game game;
         private Wind wind;
 
@@ -151,12 +150,7 @@ namespace PenaltyShootout
                 if (windTrails[i].State != WindState.Complete)
                     windTrails[i].Update(gameTime, windSpeed);
                 else if (rnd.Next(0, 60) == 1)
-                {
                     WindTrail.Create(game, windTrails[i]);
-                    currentTrail++;
-                    if (currentTrail >= MaxTrails)
-                        currentTrail = 0;
-                }
             }
         }
 
