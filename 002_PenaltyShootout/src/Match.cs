@@ -589,16 +589,16 @@ namespace PenaltyShootout
                         uint color = texData[yPos * width + x];
                         switch (color)
                         {
-                            case (uint)0xFF000000:
+                            case 0xFF000000:
                                 stack.Add(Structure.CubeType.Static);
                                 break;
-                            case (uint)0xFF00F2FF:
+                            case 0xFF00F2FF:
                                 stack.Add(Structure.CubeType.Dynamic);
                                 break;
-                            case (uint)0xFF241CED:
+                            case 0xFF241CED:
                                 stack.Add(Structure.CubeType.Explosive);
                                 break;
-                            case (uint)0xFFFF0000:
+                            case 0xFFFF0000:
                                 stack.Add(Structure.CubeType.Gap);
                                 break;
                             default:
