@@ -525,16 +525,16 @@ namespace PenaltyShootout
 
         private void LoadLevelTexture(string texture)
         {
-            ContentManager temporary = new ContentManager(Game.Content.ServiceProvider, Game.Content.RootDirectory);
-            Texture2D levelTexture = temporary.Load<Texture2D>(@"Levels\" + texture);
-            int width = levelTexture.Width;
-            int height = levelTexture.Height;
-            uint[] texData = new uint[levelTexture.Width * levelTexture.Height];
-            levelTexture.GetData<uint>(texData);
-            levelTexture.Dispose();
-            temporary.Unload();
+            ContentManager layoutContent = new ContentManager(Game.Content.ServiceProvider, Game.Content.RootDirectory);
+            Texture2D layoutTexture = layoutContent.Load<Texture2D>(@"Levels\" + texture);
+            int width = layoutTexture.Width;
+            int height = layoutTexture.Height;
+            uint[] texData = new uint[layoutTexture.Width * layoutTexture.Height];
+            layoutTexture.GetData<uint>(texData);
+            layoutTexture.Dispose();
+            layoutContent.Unload();
             const int yBuffer = 11;
-            int StackHeightStart = levelTexture.Height - yBuffer;
+            int StackHeightStart = layoutTexture.Height - yBuffer;
             Dictionary<uint, List<Structure.CubeType>> dictStacks = new Dictionary<uint, List<Structure.CubeType>>();
 
             ExtractStackData(width, height, texData, StackHeightStart, dictStacks);
@@ -555,8 +555,8 @@ namespace PenaltyShootout
                     {
                         if (dictStacks.TryGetValue(color, out stack))
                         {
-                            Vector3 direction = new Vector3((x - width / 2) * bufferSize.X, 2.1f, -50.0f + z * bufferSize.Z);
-                            Vector3 lbdPosition = direction + new Vector3(-size.X / 2, -size.Y / 2f, -size.Z / 2);
+                            Vector3 stackPosition = new Vector3((x - width / 2) * bufferSize.X, 2.1f, -50.0f + z * bufferSize.Z);
+                            Vector3 lbdPosition = stackPosition + new Vector3(-size.X / 2, -size.Y / 2f, -size.Z / 2);
                             foreach (var cubeType in stack)
                             {
                                 if (cubeType != Structure.CubeType.Empty)
