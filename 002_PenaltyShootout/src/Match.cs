@@ -936,10 +936,10 @@ namespace PenaltyShootout
 
         private void UpdateGameplayUI(GameTime gameTime)
         {
-            float speedModifier = cam.CurrentFollowTarget != viewLevelCamera ? 1 : 5;
+            float heightMultiplier = cam.CurrentFollowTarget != viewLevelCamera ? 1 : 5;
             foreach (ScoringMarker marker in scoringMarkers)
             {
-                marker.Update(ball.Position, speedModifier);
+                marker.Update(ball.Position, heightMultiplier);
             }
 
             ScoringMarker scored = scoringMarkers.FirstOrDefault(i => i.Contains(ball.Position));
