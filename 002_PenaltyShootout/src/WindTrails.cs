@@ -17,8 +17,8 @@ namespace PenaltyShootout
         private float startPoint;
         private float midPoint;
         private float endPoint;
-        private float midPointXUp;
-        private float midPointXDown;
+        private float windUpY;
+        private float windDownY;
         private Vector3 Position;
         private float waitTime;
 
@@ -33,9 +33,9 @@ namespace PenaltyShootout
 
             if (State == WindState.WindUp)
             {
-                Position.Y += (midPointXUp - Position.Y) * (float)gameTime.ElapsedGameTime.TotalSeconds;
+                Position.Y += (windUpY - Position.Y) * (float)gameTime.ElapsedGameTime.TotalSeconds;
 
-                if (Math.Abs(Position.Y - midPointXUp) < 0.01f)
+                if (Math.Abs(Position.Y - windUpY) < 0.01f)
                 {
                     State = WindState.WindDown;
                 }
@@ -43,9 +43,9 @@ namespace PenaltyShootout
 
             if (State == WindState.WindDown)
             {
-                Position.Y += (midPointXDown - Position.Y) * (float)gameTime.ElapsedGameTime.TotalSeconds;
+                Position.Y += (windDownY - Position.Y) * (float)gameTime.ElapsedGameTime.TotalSeconds;
 
-                if (Math.Abs(Position.Y - midPointXDown) < 0.01f)
+                if (Math.Abs(Position.Y - windDownY) < 0.01f)
                 {
                     State = WindState.Moving;
                 }
@@ -102,8 +102,8 @@ namespace PenaltyShootout
             w.startPoint = w.Position.X;
             w.endPoint = w.Position.X + rnd.NextFloat(7, 20);
             w.midPoint = w.startPoint + (w.endPoint - w.startPoint) * rnd.NextFloat(0.2f, 0.8f);
-            w.midPointXUp = w.Position.Y + rnd.NextFloat(-2.0f, -0.1f);
-            w.midPointXDown = w.Position.Y + rnd.NextFloat(0.1f, 2);
+            w.windUpY = w.Position.Y + rnd.NextFloat(-2.0f, -0.1f);
+            w.windDownY = w.Position.Y + rnd.NextFloat(0.1f, 2);
             w.waitTime = 2;
             w.lightTrail.Reset();
             w.State = WindState.Start;
