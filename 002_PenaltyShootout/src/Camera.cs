@@ -282,16 +282,16 @@ namespace PenaltyShootout
             // reference +Y, so zero angles look down -Z.
             cameraRotation = Matrix.CreateRotationZ(rollRot) * Matrix.CreateRotationX(updownRot) * Matrix.CreateRotationY(leftrightRot);              
            
-            Vector3 transformedReference = new Vector3(0, 0, -1);
-            Vector3 transformedUpReference = new Vector3(0, 1, 0);
+            Vector3 forwardReference = new Vector3(0, 0, -1);
+            Vector3 upReference = new Vector3(0, 1, 0);
 
             //Create a vector pointing the direction the camera is facing.
-            Vector3 cameraLookAtVector = Vector3.Transform(transformedReference, cameraRotation);
+            Vector3 cameraLookAtVector = Vector3.Transform(forwardReference, cameraRotation);
                
             cameraFinalTarget = cameraPosition + cameraLookAtVector;
                
            
-            cameraRotatedUpVector = Vector3.Transform(transformedUpReference, cameraRotation);   
+            cameraRotatedUpVector = Vector3.Transform(upReference, cameraRotation);   
 
             viewMatrix = Matrix.CreateLookAt(cameraPosition, cameraFinalTarget, cameraRotatedUpVector);
           
