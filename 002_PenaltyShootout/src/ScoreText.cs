@@ -92,10 +92,10 @@ namespace PenaltyShootout
             }
 
 
-            int t = 1;
+            int placeValue = 1;
             for (int i = digitCount - 1; i >= 0; i--)
             {
-                int digit = (score / t) % 10;
+                int digit = (score / placeValue) % 10;
 
                 drawVector.X -= spacing;
 
@@ -105,7 +105,7 @@ namespace PenaltyShootout
                 spriteBatch.Draw(texDigits[digit], new Rectangle((int)(drawVector.X), (int)(drawVector.Y) + wiggle,
                     (int)(texDigits[digit].Width * scale), (int)(texDigits[digit].Height * scale)), colour);
 
-                t *= 10;
+                placeValue *= 10;
             }
         }
 
