@@ -82,26 +82,26 @@ namespace PenaltyShootout
                 bgRect.Top - h,
                 w, h);
 
-            // Two looping pulse tracks: resultTop moves around tgt and resultBottom around the
+            // Two looping pulse tracks: resultTop moves around targetTop and resultBottom around the
             // background top. They are advanced with elapsed milliseconds in Update, and Draw
             // reads their values to set target's top and height.
-            int tgt = bgRect.Top - h + 30;
-            int bb = bgRect.Top;
-            resultTop = new Pulse(tgt);
+            int targetTop = bgRect.Top - h + 30;
+            int backgroundTop = bgRect.Top;
+            resultTop = new Pulse(targetTop);
             resultTop.AddLoopLabel();
-            resultTop.AddAction(Pulse.ActionType.Pulse, 0, tgt + h / 2);
-            resultTop.AddAction(Pulse.ActionType.Pulse, 200, tgt + h / 2);
-            resultTop.AddAction(Pulse.ActionType.Pulse, 400, tgt - 20);
-            resultTop.AddAction(Pulse.ActionType.Pulse, 400, tgt);
-            resultTop.AddAction(Pulse.ActionType.Pulse, 100, tgt + h / 2);
+            resultTop.AddAction(Pulse.ActionType.Pulse, 0, targetTop + h / 2);
+            resultTop.AddAction(Pulse.ActionType.Pulse, 200, targetTop + h / 2);
+            resultTop.AddAction(Pulse.ActionType.Pulse, 400, targetTop - 20);
+            resultTop.AddAction(Pulse.ActionType.Pulse, 400, targetTop);
+            resultTop.AddAction(Pulse.ActionType.Pulse, 100, targetTop + h / 2);
             resultTop.AddLoop();
-            resultBottom = new Pulse(bb);
+            resultBottom = new Pulse(backgroundTop);
             resultBottom.AddLoopLabel();
-            resultBottom.AddAction(Pulse.ActionType.Pulse, 0, bb);
-            resultBottom.AddAction(Pulse.ActionType.Hold, 250, bb);
-            resultBottom.AddAction(Pulse.ActionType.Pulse, 350, bb + 20);
-            resultBottom.AddAction(Pulse.ActionType.Pulse, 200, bb - 60);
-            resultBottom.AddAction(Pulse.ActionType.Pulse, 300, bb);
+            resultBottom.AddAction(Pulse.ActionType.Pulse, 0, backgroundTop);
+            resultBottom.AddAction(Pulse.ActionType.Hold, 250, backgroundTop);
+            resultBottom.AddAction(Pulse.ActionType.Pulse, 350, backgroundTop + 20);
+            resultBottom.AddAction(Pulse.ActionType.Pulse, 200, backgroundTop - 60);
+            resultBottom.AddAction(Pulse.ActionType.Pulse, 300, backgroundTop);
             resultBottom.AddLoop();
 
             // Centred, 20 px above the background. It stays hidden until every entry has been
