@@ -197,12 +197,12 @@ namespace PenaltyShootout
             this.menuResultInternal = Result.None;
             transition = null;
             SortPlayersByScore();
-            int topScore = scoreOrder[0];
-            if (topScore < players.Count)
+            int topPlayerIndex = scoreOrder[0];
+            if (topPlayerIndex < players.Count)
             {
-                players[topScore].Avatar.Visible = true;
-                players[topScore].Avatar.SetPresetAnimation(AvatarAnimationPreset.Celebrate);
-                players[topScore].Avatar.MoveAvatar(avatarPos, Matrix.CreateRotationY(MathHelper.Pi));
+                players[topPlayerIndex].Avatar.Visible = true;
+                players[topPlayerIndex].Avatar.SetPresetAnimation(AvatarAnimationPreset.Celebrate);
+                players[topPlayerIndex].Avatar.MoveAvatar(avatarPos, Matrix.CreateRotationY(MathHelper.Pi));
             }
             base.OnResume();
         }
