@@ -45,22 +45,22 @@ namespace PenaltyShootout
 
 		public static SoundManager instance = new SoundManager();
         
-		public void PlaySound(string wave)
+		public void PlaySound(string cueName)
         {
 			if (SaveData.data.soundOn)
 			{
-				Cue cue = sndInGame.GetCue(wave);
+				Cue cue = sndInGame.GetCue(cueName);
 				cue.Play();
-				playingSounds[wave] = cue;
+				playingSounds[cueName] = cue;
 			}
         }
 
-		public void StopSound(string wave)
+		public void StopSound(string cueName)
 		{
-			Cue cur;
-			if (playingSounds.TryGetValue(wave, out cur))
+			Cue cue;
+			if (playingSounds.TryGetValue(cueName, out cue))
 			{
-				cur.Stop(AudioStopOptions.AsAuthored);
+				cue.Stop(AudioStopOptions.AsAuthored);
 			}
 		}
 	
