@@ -142,9 +142,9 @@ namespace PenaltyShootout
                 for (int i = InGameMusicTracks.Length - 1; i >= 0; i--)
                 {
                     int tmp = trackOrder[i];
-                    int head = random.Next(i + 1);
-                    trackOrder[i] = trackOrder[head];
-                    trackOrder[head] = tmp;
+                    int swapIndex = random.Next(i + 1);
+                    trackOrder[i] = trackOrder[swapIndex];
+                    trackOrder[swapIndex] = tmp;
                 }
             }
 
