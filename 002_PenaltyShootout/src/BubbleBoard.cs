@@ -78,7 +78,7 @@ namespace PenaltyShootout
             set;
         }
 
-        Vector3 vecPos;
+        Vector3 screenPos;
 
         Rectangle tl;
         Rectangle tr;
@@ -276,10 +276,10 @@ namespace PenaltyShootout
                 return;
             }
 
-            vecPos = Game.GraphicsDevice.Viewport.Project(WorldPos, camera.Projection, camera.View, Matrix.Identity);
+            screenPos = Game.GraphicsDevice.Viewport.Project(WorldPos, camera.Projection, camera.View, Matrix.Identity);
 
             spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend,
-                null, null, null, null, Matrix.CreateTranslation(vecPos + Offset));
+                null, null, null, null, Matrix.CreateTranslation(screenPos + Offset));
 
             spriteBatch.Draw(texInner, new Rectangle(0,0, size.Width, size.Height), inner, BackgroundColour);
 
