@@ -6,7 +6,7 @@ namespace Lutas
     public interface ISoundManager
     {
         void AddSong(string file);
-        void AddSoundEffectffect(string file);
+        void AddSoundEffect(string file);
         SoundEffectInstance PlaySound(string wave);
         bool IsMusicPlaying();
         void PlayMusic(string music);
