@@ -24,7 +24,7 @@ namespace Lutas
             :
             base(game)
         {
-            this.DrawOrder = 1000; // Set it high so it appears above of all others components
+            this.DrawOrder = ZOrder.FPS; // Set it high so it appears above of all others components
             this.DisplayFPS = true;
             this.DisplayComponentCount = false;
 

@@ -44,7 +44,7 @@ namespace Lutas.Transition
             : base(game)
         {
 
-            this.DrawOrder = 1000; // Set it high so it appears above of all others components
+            this.DrawOrder = ZOrder.Transition; // Set it high so it appears above of all others components
             this.autoFadeUp = autoFadeUp;
             if (autoFadeUp)
             {
@@ -57,7 +57,7 @@ namespace Lutas.Transition
             : base(game)
         {
 
-            this.DrawOrder = 1000; // Set it high so it appears above of all others components
+            this.DrawOrder = ZOrder.Transition; // Set it high so it appears above of all others components
             this.autoFadeUp = autoFadeUp;
             this.font = loadingFont;
         }
