@@ -27,7 +27,7 @@ namespace Lutas
 
         public static bool IsButtonDown(this GamePadState gamePadState, Buttons button, float perTolerance)
         {
-            bool generic = gamePadState.IsButtonDown(button & (Buttons.DPadUp |
+            bool digitalDown = gamePadState.IsButtonDown(button & (Buttons.DPadUp |
                                                 Buttons.DPadDown |
                                                 Buttons.DPadLeft |
                                                 Buttons.DPadRight |
@@ -42,71 +42,71 @@ namespace Lutas
                                                 Buttons.B |
                                                 Buttons.X |
                                                 Buttons.Y));
-            int n = 0;
-            int m = 0;
+            int analogChecks = 0;
+            int analogChecksMet = 0;
 
             if ((button & Buttons.LeftThumbstickLeft) == Buttons.LeftThumbstickLeft) 
             { 
-                n++;
-                m += Convert.ToInt32(gamePadState.ThumbSticks.Left.X <= -perTolerance);
+                analogChecks++;
+                analogChecksMet += Convert.ToInt32(gamePadState.ThumbSticks.Left.X <= -perTolerance);
             } 
             else 
             if ((button & Buttons.LeftThumbstickRight) == Buttons.LeftThumbstickRight)
             {
-                n++;
-                m += Convert.ToInt32(gamePadState.ThumbSticks.Left.X >= perTolerance);
+                analogChecks++;
+                analogChecksMet += Convert.ToInt32(gamePadState.ThumbSticks.Left.X >= perTolerance);
             } 
             else 
             if ((button & Buttons.LeftThumbstickDown) == Buttons.LeftThumbstickDown) 
             { 
-                n++;
-                m += Convert.ToInt32(gamePadState.ThumbSticks.Left.Y <= -perTolerance);
+                analogChecks++;
+                analogChecksMet += Convert.ToInt32(gamePadState.ThumbSticks.Left.Y <= -perTolerance);
             } 
             else 
             if ((button & Buttons.LeftThumbstickUp) == Buttons.LeftThumbstickUp)
             {
-                n++;
-                m += Convert.ToInt32(gamePadState.ThumbSticks.Left.Y >= perTolerance);
+                analogChecks++;
+                analogChecksMet += Convert.ToInt32(gamePadState.ThumbSticks.Left.Y >= perTolerance);
             } 
             else 
             if ((button & Buttons.RightThumbstickLeft) == Buttons.RightThumbstickLeft)
             {
-                n++;
-                m += Convert.ToInt32(gamePadState.ThumbSticks.Right.X <= -perTolerance);
+                analogChecks++;
+                analogChecksMet += Convert.ToInt32(gamePadState.ThumbSticks.Right.X <= -perTolerance);
             } 
             else 
             if ((button & Buttons.RightThumbstickRight) == Buttons.RightThumbstickRight)
             {
-                n++;
-                m += Convert.ToInt32(gamePadState.ThumbSticks.Right.X >= perTolerance);
+                analogChecks++;
+                analogChecksMet += Convert.ToInt32(gamePadState.ThumbSticks.Right.X >= perTolerance);
             } 
             else 
             if ((button & Buttons.RightThumbstickDown) == Buttons.RightThumbstickDown)
             {
-                n++;
-                m += Convert.ToInt32(gamePadState.ThumbSticks.Right.Y <= -perTolerance);
+                analogChecks++;
+                analogChecksMet += Convert.ToInt32(gamePadState.ThumbSticks.Right.Y <= -perTolerance);
             } 
             else 
             if ((button & Buttons.RightThumbstickUp) == Buttons.RightThumbstickUp)
             {
-                n++;
-                m += Convert.ToInt32(gamePadState.ThumbSticks.Right.Y >= perTolerance);
+                analogChecks++;
+                analogChecksMet += Convert.ToInt32(gamePadState.ThumbSticks.Right.Y >= perTolerance);
             } 
             else 
             if ((button & Buttons.LeftTrigger) == Buttons.LeftTrigger)
             {
-                n++;
-                m += Convert.ToInt32(gamePadState.Triggers.Left >= perTolerance);
+                analogChecks++;
+                analogChecksMet += Convert.ToInt32(gamePadState.Triggers.Left >= perTolerance);
             } 
             else 
             if ((button & Buttons.RightTrigger) == Buttons.RightTrigger)
             {
-                n++;
-                m += Convert.ToInt32(gamePadState.Triggers.Right >= perTolerance);
+                analogChecks++;
+                analogChecksMet += Convert.ToInt32(gamePadState.Triggers.Right >= perTolerance);
             }
            
 
-            return generic && (n == m);
+            return digitalDown && (analogChecks == analogChecksMet);
         }
     }
 }
