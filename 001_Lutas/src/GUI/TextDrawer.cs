@@ -24,30 +24,30 @@ namespace Lutas
                 string[] words = TextDrawer.TextToWords(text);
 
                 string finishedString = "";
-                string s = "";
+                string line = "";
 
                 float spaceWidth = font.MeasureString(" ").X;
 
                 for (int i = 0; i < words.Length; i++)
                 {
-                    float amount = font.MeasureString(s + words[i]).X;
-                    if (amount < rect.Width)
+                    float lineWidth = font.MeasureString(line + words[i]).X;
+                    if (lineWidth < rect.Width)
                     {
-                        s += words[i];
+                        line += words[i];
                         if (i != words.Length - 1)
-                            s += " ";
+                            line += " ";
                     }
                     else
                     {
                         //crop exclude last space
-                        finishedString += s.TrimEnd(' ') + "\n";
-                        s = words[i];
+                        finishedString += line.TrimEnd(' ') + "\n";
+                        line = words[i];
                         if (i != words.Length - 1)
-                            s += " ";
+                            line += " ";
                     }
                 }
 
-                finishedString += s;
+                finishedString += line;
 
                 return finishedString;
             }
