@@ -375,7 +375,7 @@ namespace Lutas.Helpers
                     decimal_part = number - (float)Math.Ceiling(number);
                 }
                 // Multiplies decimal part by 10^points
-                decimal_part *= (float)Math.Pow((double)10, (double)decimal_points);
+                decimal_part *= (float)Math.Pow(10, decimal_points);
                 decimal_part = Math.Abs(decimal_part);
               
                 if (decimal_part >= 0) 
