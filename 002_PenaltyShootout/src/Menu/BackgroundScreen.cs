@@ -42,10 +42,10 @@ namespace PenaltyShootout.Menu
         public override void Update(GameTime gameTime)
         {
             float time =  (float) gameTime.ElapsedGameTime.TotalMilliseconds;
-            sunRotation += 0.0001f * (float)time;
+            sunRotation += 0.0001f * time;
             // At 3 px per ms, the image moves from -1280 to 0 in about 427 ms and is then held at
             // 0.
-            position.X += 3.0f * (float)time;
+            position.X += 3.0f * time;
             if (position.X > 0)
                 position.X = 0;
             timeToNextAnim -= gameTime.ElapsedGameTime.TotalMilliseconds;
