@@ -104,8 +104,8 @@ namespace PenaltyShootout
 			
 			int width = texBg.Width;
 			int height = texBg.Height;
-			int xPos = (int)(1280/2)-(width/2);
-			int yPos = (int)(720/2)-(height/2);
+			int xPos = (1280/2)-(width/2);
+			int yPos = (720/2)-(height/2);
 			vecButtonPos = new Vector2(xPos + width, yPos + height);
 			origin = new Vector2(width/2, height/2);
 			
