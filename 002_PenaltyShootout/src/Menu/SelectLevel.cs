@@ -690,13 +690,13 @@ namespace PenaltyShootout.Menu
             //Draw the levels in the level selection.
             for (int index = 0; index != NumLevelsPerScreen; index++)
             {
-                int num = tier * NumLevelsPerScreen + index;
-                if (levels[num].Enabled)
+                int levelIndex = tier * NumLevelsPerScreen + index;
+                if (levels[levelIndex].Enabled)
                 {
                     spriteBatch.Draw(texItem, items[index].Position, index == selected ? Color.White : teamTextColourInaccessible);
-                    spriteBatch.DrawString(teamNameFont, levels[num].Level.Name, items[index].Position + new Vector2(115, 10), index == selected ? Color.Black : teamTextColour);
+                    spriteBatch.DrawString(teamNameFont, levels[levelIndex].Level.Name, items[index].Position + new Vector2(115, 10), index == selected ? Color.Black : teamTextColour);
                     spriteBatch.Draw(blurBG, new Rectangle((int)items[index].Position.X - 28, (int)items[index].Position.Y - 20, 178, 178), Color.White);
-                    spriteBatch.Draw(levels[num].Image, new Rectangle((int)items[index].Position.X + 15, (int)items[index].Position.Y + 10, 86, 86), Color.White);
+                    spriteBatch.Draw(levels[levelIndex].Image, new Rectangle((int)items[index].Position.X + 15, (int)items[index].Position.Y + 10, 86, 86), Color.White);
                 }
                 else spriteBatch.Draw(texItem, items[index].Position, inactiveColour);
             }
