@@ -248,7 +248,7 @@ namespace PenaltyShootout.Menu
         /// </summary>
         private int SelectedLevel
         {
-            get { return tier * 4 + selected; }
+            get { return tier * NumLevelsPerScreen + selected; }
         }
 
         /// <summary>
@@ -453,9 +453,9 @@ namespace PenaltyShootout.Menu
             startedAsUnpurchased = Guide.IsTrialMode;
 
             //Construct the items to be displayed in the selection.
-            for (int index = 0; index != 4; index++)
-                items[index] = new Item(new Vector2(-4000 * index, PanelTop + index * (PanelHeight / 4)),
-                    new Vector2(ItemLeft, PanelTop + index * (PanelHeight / 4)));
+            for (int index = 0; index != NumLevelsPerScreen; index++)
+                items[index] = new Item(new Vector2(-4000 * index, PanelTop + index * (PanelHeight / NumLevelsPerScreen)),
+                    new Vector2(ItemLeft, PanelTop + index * (PanelHeight / NumLevelsPerScreen)));
 
             int row = selected; //Allow the effect to be replayed after we exit
             HighlightLevel(3, false);
@@ -646,7 +646,7 @@ namespace PenaltyShootout.Menu
             //Player selects a level.
             if (tierUnlocked[tier])
             {
-                for (int index = 0; index < 4; index++)
+                for (int index = 0; index < NumControllers; index++)
                 {
                     if (Game1.Input[index].ButtonPressed(KeyAction.Select))
                     {
