@@ -708,7 +708,7 @@ namespace PenaltyShootout.Menu
 
             //Display the level information.
             TextDrawer.DrawText(spriteBatch, descriptionFont, levels[SelectedLevel].Description, new Rectangle((int)infoPanel.Position.X + 30, (int)infoPanel.Position.Y + 25, 225, 200), TextHorizontalAlignment.Left, TextVerticalAlignment.Top, Color.Black);
-            spriteBatch.Draw(levels[SelectedLevel].Image, new Rectangle((int)infoPanel.Position.X + 260, (int)infoPanel.Position.Y - 50, medalStartPosition, medalStartPosition), Color.White);
+            spriteBatch.Draw(levels[SelectedLevel].Image, new Rectangle((int)infoPanel.Position.X + 260, (int)infoPanel.Position.Y - 50, 150, 150), Color.White);
 
             //Left medal in display box for the ranking coins
             spriteBatch.Draw(texRankBG, infoPanel.Position + new Vector2(30, 130), Color.White);
@@ -719,7 +719,7 @@ namespace PenaltyShootout.Menu
 
             spriteBatch.Draw(texTopScoreBG, infoPanel.Position + new Vector2(30, 300), Color.White);
             spriteBatch.Draw(texTopScore, infoPanel.Position + new Vector2(50, 300 - 20), Color.White);
-            scoreText.Draw(spriteBatch, (int)SaveData.data.levelScores[SelectedLevel], new Rectangle(medalYDifference + (int)infoPanel.Position.X, (int)infoPanel.Position.Y + 325, 290, 80), ScoreText.Alignment.Right, scoreColour);
+            scoreText.Draw(spriteBatch, (int)SaveData.data.levelScores[SelectedLevel], new Rectangle(40 + (int)infoPanel.Position.X, (int)infoPanel.Position.Y + 325, 290, 80), ScoreText.Alignment.Right, scoreColour);
 
             spriteBatch.End();
 
@@ -765,7 +765,7 @@ namespace PenaltyShootout.Menu
 
 
             //The level selection interface.
-            spriteBatch.Draw(texTitle, new Vector2(425, center.Top - medalYDifference), Color.White);
+            spriteBatch.Draw(texTitle, new Vector2(425, center.Top - 40), Color.White);
             spriteBatch.Draw(texTier, new Vector2(600, 100), Color.White);
             spriteBatch.Draw(texControllerArrows, new Vector2(550, 110) + new Vector2(100, 18), null, Color.White, 0.0f, new Vector2(100, 18), pulseArrow.Value, SpriteEffects.None, 0);
             tierText.Draw(spriteBatch, tier + 1, new Rectangle(668, 103, 64, 64), ScoreText.Alignment.Left, Color.White, 0.8f);
