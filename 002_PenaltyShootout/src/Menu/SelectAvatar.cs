@@ -412,7 +412,7 @@ namespace PenaltyShootout.Menu
 
             spriteBatch.Draw(texTitle, new Vector2(380, rect.Top - 40), Color.White);
 
-            Color cc = new Color(0.1f, 0.1f, 0.1f, 1f);
+            Color disabledColour = new Color(0.1f, 0.1f, 0.1f, 1f);
 
             for (int i = 0; i != 4; i++)
             {
@@ -426,22 +426,22 @@ namespace PenaltyShootout.Menu
                 }
                 else
                 {
-                    spriteBatch.Draw(texItem, items[i].Position, cc);
+                    spriteBatch.Draw(texItem, items[i].Position, disabledColour);
                 }
 
-                Rectangle rr = new Rectangle((int)items[i].Position.X + 8, (int)items[i].Position.Y + 8, 300, 200);
-                scoreText.Draw(spriteBatch, i + 1, rr, ScoreText.Alignment.Left, Color.White);
+                Rectangle playerNumberRect = new Rectangle((int)items[i].Position.X + 8, (int)items[i].Position.Y + 8, 300, 200);
+                scoreText.Draw(spriteBatch, i + 1, playerNumberRect, ScoreText.Alignment.Left, Color.White);
             }
 
             spriteBatch.Draw(texItemSelected, items[selected].Position,
                 Color.Black);
 
             spriteBatch.Draw(texInformation, infoPanel.Position,
-                players[selected].Enabled ? Color.White : cc);
+                players[selected].Enabled ? Color.White : disabledColour);
 
             spriteBatch.Draw(texItemLink,
                 items[selected].Position + new Vector2(424, 0),
-                players[selected].Enabled ? Color.White : cc);
+                players[selected].Enabled ? Color.White : disabledColour);
 
             if (buttonDefaultAvatar.Visible)
             {
