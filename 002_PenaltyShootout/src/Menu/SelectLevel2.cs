@@ -47,14 +47,14 @@ namespace PenaltyShootout.Menu
 
         private struct TeamSelect
         {
-            public int Hover { get { return Selected != -1 ? Selected : cursorY * 4 + cursorX; } }
+            public int Hover { get { return Selected != -1 ? Selected : cursorY * numX + cursorX; } }
             public int Selected { get; set; }
             public int cursorX;
             public int cursorY;
 
             public void SelectAtCursor()
             {
-                Selected = cursorY * 4 + cursorX;
+                Selected = cursorY * numX + cursorX;
             }
         }
 
@@ -262,11 +262,11 @@ namespace PenaltyShootout.Menu
             spriteBatch.End();
             spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend);
 
-            Vector2 vector = new Vector2(
+            Vector2 outlinePosition = new Vector2(
                 lstTeams[levelSelect.Hover].location.Left - 4,
                 lstTeams[levelSelect.Hover].location.Top - 4);
 
-            spriteBatch.Draw(texOutline[0], vector, levelSelect.Selected == -1 ? Color.White : Color.Crimson);
+            spriteBatch.Draw(texOutline[0], outlinePosition, levelSelect.Selected == -1 ? Color.White : Color.Crimson);
 
             spriteBatch.Draw(texLevelInfoBg, new Rectangle((int)levelInfoPosition.X, (int)levelInfoPosition.Y, 600, 600), new Color(1,1,1,0.85f));
 
