@@ -359,14 +359,14 @@ namespace PenaltyShootout
                 case (State.Finished):
                     break;
             }
-            int NeedsAction;
+            int chosenIndex;
             // Input is also read during the slide-in, so a choice can be made before the menu
             // settles.
             if (state != State.Exit && state != State.Finished)
             {
-                if ((NeedsAction = CheckInput(gameTime)) != -1)
+                if ((chosenIndex = CheckInput(gameTime)) != -1)
                 {
-                    selectedItem = NeedsAction;
+                    selectedItem = chosenIndex;
                     ToggleMenuOption toggle = null;
                     // Checks the index first because cancelSelection may not be a valid index into
                     // menuOptions.
