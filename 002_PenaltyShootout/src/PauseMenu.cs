@@ -325,8 +325,7 @@ namespace PenaltyShootout
                         for (int i = 0; i < menuItems.Length; ++i)
                         {
                             menuItems[i].TimeLeft -= ms;
-                            Vector2 newPos = Vector2.Lerp(menuItems[i].pos, menuItems[i].dest, (TransitionTime - menuItems[i].TimeLeft) / TransitionTime);
-                            menuItems[i].pos = newPos;
+                            menuItems[i].pos = Vector2.Lerp(menuItems[i].pos, menuItems[i].dest, (TransitionTime - menuItems[i].TimeLeft) / TransitionTime);
                         }
 
                         if (position.Y > destination.Y - 20 && position.Y < destination.Y + 20 && velocity.Y > 0)

@@ -142,8 +142,7 @@ namespace PenaltyShootout.Menu
                     for (int i = 0; i < menuItems.Length; i++)
                     {
                         menuItems[i].TimeLeft -= dt;
-                        Vector2 newPos = Vector2.Lerp(menuItems[i].pos, menuItems[i].dest, (TransitionTime - menuItems[i].TimeLeft) / TransitionTime);
-                        menuItems[i].pos = newPos;
+                        menuItems[i].pos = Vector2.Lerp(menuItems[i].pos, menuItems[i].dest, (TransitionTime - menuItems[i].TimeLeft) / TransitionTime);
                     }
                     break;
             }

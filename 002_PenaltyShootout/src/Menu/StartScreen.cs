@@ -114,8 +114,7 @@ namespace PenaltyShootout.Menu
             }
             else
             {
-                Vector2 destCurPos = Vector2.Lerp(items[curItem].pos, items[curItem].dest, (TransitionTime - (items[curItem].TimeLeft)) / TransitionTime);
-                items[curItem].pos = destCurPos;
+                items[curItem].pos = Vector2.Lerp(items[curItem].pos, items[curItem].dest, (TransitionTime - (items[curItem].TimeLeft)) / TransitionTime);
             }
         }
         private void CreateFireworkParticles(GameTime gameTime)
