@@ -134,7 +134,7 @@ namespace PenaltyShootout
 		private Vector3 ballForceToApply = Vector3.Zero;
 		int animationIndex = -1;
 		Dictionary<AvatarAnimationPreset, AvatarAnimation> dictAnims = new Dictionary<AvatarAnimationPreset, AvatarAnimation>();
-		static CustomAvatarAnimation.CustomAvatarAnimationPlayer[] customAnimations = new CustomAvatarAnimation.CustomAvatarAnimationPlayer[8];
+		static CustomAvatarAnimation.CustomAvatarAnimationPlayer[] customAnimations = new CustomAvatarAnimation.CustomAvatarAnimationPlayer[CustomAnimation.End];
 
 		string[] anims = {"Avatar\\Shoot2" ,"Avatar\\Strafe Left", "Avatar\\Strafe Right", "Avatar\\dive", "Avatar\\diveLeft", "Avatar\\diveLeftHigh", 
 							"Avatar\\pick up", "Avatar\\walk"};
@@ -343,7 +343,7 @@ namespace PenaltyShootout
 					if (customAnimations[animationIndex].CurrentPosition >= customAnimations[animationIndex].Length)
 					{
 						position = bonesWorldSpace[21].Translation;
-						if (animationIndex != 0)
+						if (animationIndex != CustomAnimation.Kick)
 						{
 							position.Z = KeeperPosition.Z;
 						}
@@ -385,14 +385,14 @@ namespace PenaltyShootout
 		public void Shoot(Vector3 force)
 		{
 			position = ball.ShootingPosition();
-			animationIndex = 0;
+			animationIndex = CustomAnimation.Kick;
 			customAnimations[animationIndex].CurrentPosition = TimeSpan.Zero;
 			ballForceToApply = force;
 		}
 
 		private void ShootingUpdate(GameTime gameTime)
 		{
-			if(animationIndex == 0 && ballForceToApply.Length() != 0 && customAnimations[animationIndex].CurrentPosition >= customAnimations[animationIndex].Length - TimeSpan.FromMilliseconds(1220))
+			if(animationIndex == CustomAnimation.Kick && ballForceToApply.Length() != 0 && customAnimations[animationIndex].CurrentPosition >= customAnimations[animationIndex].Length - TimeSpan.FromMilliseconds(1220))
 			{
 				if(ballForceToApply.Z > -7.5f)
 				{
