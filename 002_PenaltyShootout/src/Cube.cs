@@ -50,7 +50,7 @@ namespace PenaltyShootout
         /// <summary>
         /// vertex buffer for the cube
         /// </summary>
-        private static VertexBuffer buffer0;
+        private static VertexBuffer vertexBuffer;
         
         /// <summary>
         /// the texture for the cube
@@ -258,8 +258,8 @@ namespace PenaltyShootout
             p[35] = new VertexPositionNormalTexture(btmRightBack, rightNormal, botLeft);
 
             // The buffer is static, so this runs once and later cubes reuse it.
-            buffer0 = new VertexBuffer(Game.GraphicsDevice, typeof(VertexPositionNormalTexture), NUM_VERTICES, BufferUsage.WriteOnly);
-            buffer0.SetData<VertexPositionNormalTexture>(p);
+            vertexBuffer = new VertexBuffer(Game.GraphicsDevice, typeof(VertexPositionNormalTexture), NUM_VERTICES, BufferUsage.WriteOnly);
+            vertexBuffer.SetData<VertexPositionNormalTexture>(p);
 
         }
 
@@ -342,7 +342,7 @@ namespace PenaltyShootout
         protected override void LoadContent()
         {
             // Only the first cube to load content builds the shared mesh; later cubes reuse it.
-            if (buffer0 == null)
+            if (vertexBuffer == null)
                 this.ConstructCube();
 
             // The shared effect is likewise set up once, with lighting colours and light direction
@@ -473,7 +473,7 @@ namespace PenaltyShootout
             {
                 pass.Apply();
 
-                GraphicsDevice.SetVertexBuffer(buffer0);
+                GraphicsDevice.SetVertexBuffer(vertexBuffer);
                 GraphicsDevice.DrawPrimitives(PrimitiveType.TriangleList, 0, NUM_VERTICES / 3);
             }
 
