@@ -392,14 +392,14 @@ namespace PenaltyShootout
                 PrimitiveProperties.MassTypeEnum.Density,
                 mass);
 
-            float junk;
+            float bodyMass;
             Vector3 com;
             Matrix it, itCoM;
 
-            collision.GetMassProperties(primitiveProperties, out junk, out com, out it, out itCoM);
+            collision.GetMassProperties(primitiveProperties, out bodyMass, out com, out it, out itCoM);
 
             body.BodyInertia = itCoM;
-            body.Mass = junk;
+            body.Mass = bodyMass;
 
             return com;
         }
