@@ -24,9 +24,9 @@ namespace PenaltyShootout
             }
             catch (Exception e)
             {
-                using (CrashDebugGame game1 = new CrashDebugGame(e))
+                using (CrashDebugGame crashGame = new CrashDebugGame(e))
                 {
-                    game1.Run();
+                    crashGame.Run();
                 }
             }
         }
