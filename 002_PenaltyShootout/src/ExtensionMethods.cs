@@ -101,9 +101,7 @@ namespace PenaltyShootout
                     gamePadState.Triggers.Right >= perTolerance);
             }
 
-            bool res = result && (directionCheckCount == directionCheckSuccess);
-
-            return(res);
+            return result && (directionCheckCount == directionCheckSuccess);
         }
     }
 }
