@@ -27,7 +27,7 @@ namespace PenaltyShootout
         {
             // without directional dims
             Buttons regularButton = button & (Buttons)(0xFBFF);
-            bool result = gamePadState.IsButtonDown(regularButton);
+            bool regularButtonDown = gamePadState.IsButtonDown(regularButton);
 
             int directionCheckCount = 0;
             int directionCheckSuccess = 0;
@@ -101,7 +101,7 @@ namespace PenaltyShootout
                     gamePadState.Triggers.Right >= perTolerance);
             }
 
-            return result && (directionCheckCount == directionCheckSuccess);
+            return regularButtonDown && (directionCheckCount == directionCheckSuccess);
         }
     }
 }
