@@ -218,7 +218,7 @@ namespace PenaltyShootout
 
         public override void Update(GameTime gameTime)
         {
-            float time = ((float)gameTime.ElapsedGameTime.Ticks) / (float)TimeSpan.TicksPerSecond;
+            float time = gameTime.ElapsedGameTime.Ticks / (float)TimeSpan.TicksPerSecond;
             controller.UpdateController(time);
 
             world = collision.GetPrimitiveLocal(0).Transform.Orientation
