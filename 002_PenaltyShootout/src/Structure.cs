@@ -70,7 +70,7 @@ namespace PenaltyShootout
         {
             foreach (List<Cube> list in listCubes.Values)
             {
-                if (list.FirstOrDefault(i => i.PhysicsBody.IsActive) != null)
+                if (list.FirstOrDefault(cube => cube.PhysicsBody.IsActive) != null)
                     return false;
             }
             return true;
@@ -107,14 +107,14 @@ namespace PenaltyShootout
         /// </summary>
         public void Unload()
         {
-            foreach (List<Cube> i in this.listCubes.Values)
+            foreach (List<Cube> cubes in this.listCubes.Values)
             {
-                foreach (Cube j in i)
+                foreach (Cube cube in cubes)
                 {
-                    Game.Components.Remove(j);
-                    j.Remove();
+                    Game.Components.Remove(cube);
+                    cube.Remove();
                 }
-                i.Clear();
+                cubes.Clear();
             }
         }
 
@@ -166,9 +166,9 @@ namespace PenaltyShootout
         /// </summary>
         public void Reset()
         {
-            foreach (List<Cube> i in this.listCubes.Values)
+            foreach (List<Cube> cubes in this.listCubes.Values)
             {
-                i.ForEach(i2 => i2.Reset());
+                cubes.ForEach(cube => cube.Reset());
             }
         }
 
@@ -177,15 +177,15 @@ namespace PenaltyShootout
         /// </summary>
         public void Clear()
         {
-            foreach (List<Cube> i in this.listCubes.Values)
+            foreach (List<Cube> cubes in this.listCubes.Values)
             {
-                i.ForEach(i2 =>
+                cubes.ForEach(cube =>
                     {
-                        i2.Enabled = false;
-                        Game.Components.Remove(i2);
-                        i2.Remove();
+                        cube.Enabled = false;
+                        Game.Components.Remove(cube);
+                        cube.Remove();
                     });
-                i.Clear();
+                cubes.Clear();
             }
             this.listCubes.Clear();
             GC.Collect();
@@ -207,8 +207,8 @@ namespace PenaltyShootout
         /// <param name="shadow">Shadow matrix to shadow with</param>
         public void DrawShadow(Camera camera, Matrix shadow)
         {
-            foreach (List<Cube> i in this.listCubes.Values)
-                i.ForEach(j => j.DrawShadow(camera, shadow));
+            foreach (List<Cube> cubes in this.listCubes.Values)
+                cubes.ForEach(cube => cube.DrawShadow(camera, shadow));
         }
 
         /// <summary>
@@ -220,8 +220,8 @@ namespace PenaltyShootout
             this.Game.GraphicsDevice.BlendState = BlendState.Opaque;
             this.Game.GraphicsDevice.RasterizerState = RasterizerState.CullCounterClockwise;
             this.Game.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
-            foreach (List<Cube> i in this.listCubes.Values)
-                i.ForEach(j => j.Draw(camera));
+            foreach (List<Cube> cubes in this.listCubes.Values)
+                cubes.ForEach(cube => cube.Draw(camera));
         }
     }
 }
