@@ -80,15 +80,15 @@ namespace AnimatedGoal
 
         private Vector3 GetVert(int segment, int section, float width)
         {
-            float degrees = (((float)Math.PI * 2) / numSections) * section;
+            float angle = (((float)Math.PI * 2) / numSections) * section;
 
             Vector3 result = new Vector3();
 
-            result.Z = (float)Math.Cos(degrees) * (width - (segment / 2) + 1f);
+            result.Z = (float)Math.Cos(angle) * (width - (segment / 2) + 1f);
 
             result.X = perSegmentHeight * segment;
 
-            result.Y = (float)Math.Sin(degrees) * (width - (segment/2) + 1f);
+            result.Y = (float)Math.Sin(angle) * (width - (segment/2) + 1f);
 
             return result;
         }
