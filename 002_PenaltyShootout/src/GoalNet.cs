@@ -82,17 +82,17 @@ namespace PenaltyShootout
                 for (int x = 0; x < NumHorizontal - 1; x++)
                 {
                     int index = x + z * NumHorizontal;
-                    int indexplusone = x + 1 + z * NumHorizontal;
-                    int indexplusBoth = x + (z + 1) * NumHorizontal;
-                    int indexplusSecond = x + 1 + (z + 1) * NumHorizontal;
+                    int indexNextX = x + 1 + z * NumHorizontal;
+                    int indexNextZ = x + (z + 1) * NumHorizontal;
+                    int indexNextXZ = x + 1 + (z + 1) * NumHorizontal;
 
                     indices[ind++] = (ushort)index;
-                    indices[ind++] = (ushort)indexplusone;
-                    indices[ind++] = (ushort)indexplusBoth;
+                    indices[ind++] = (ushort)indexNextX;
+                    indices[ind++] = (ushort)indexNextZ;
 
-                    indices[ind++] = (ushort)indexplusone;
-                    indices[ind++] = (ushort)indexplusSecond;
-                    indices[ind++] = (ushort)indexplusBoth;
+                    indices[ind++] = (ushort)indexNextX;
+                    indices[ind++] = (ushort)indexNextXZ;
+                    indices[ind++] = (ushort)indexNextZ;
                 }
             }
 
