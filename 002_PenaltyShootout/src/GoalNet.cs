@@ -202,9 +202,9 @@ namespace PenaltyShootout
             int n = vertices.Length;
             for (int i = 0; i < n; i++)
             {
-                Vector3 temp = oldPos[i];
+                Vector3 previousPosition = oldPos[i];
                 oldPos[i] = vertices[i].Position;
-                vertices[i].Position = 2 * vertices[i].Position - temp + acceleration;
+                vertices[i].Position = 2 * vertices[i].Position - previousPosition + acceleration;
             }
         }
 

@@ -272,10 +272,10 @@ namespace AnimatedGoal
             int count = vertices.Length;
             for (int id = 0; id < count; id++)
             {
-                Vector3 temp = oldPos[id];
+                Vector3 previousPosition = oldPos[id];
 
                 oldPos[id] = vertices[id].Position;
-                vertices[id].Position = 2 * vertices[id].Position - temp + gravity * dt * dt;
+                vertices[id].Position = 2 * vertices[id].Position - previousPosition + gravity * dt * dt;
             }
         }
 
