@@ -33,7 +33,7 @@ namespace PenaltyShootout
         public bool EnablePhysics { get; set; }
 
 
-        Vector3 a = new Vector3(0, -9.8f, 0.1f);
+        Vector3 gravity = new Vector3(0, -9.8f, 0.1f);
 
         public GoalNet(Game game, int numHorizontal, int numVertical, Vector3 size, Matrix world) :
             base(game)
@@ -197,7 +197,7 @@ namespace PenaltyShootout
 
         void VerletIntegrate(float dt)
         {
-            Vector3 acceleration = a * dt * dt;
+            Vector3 acceleration = gravity * dt * dt;
 
             int n = vertices.Length;
             for (int i = 0; i < n; i++)
