@@ -82,10 +82,10 @@ namespace Fireworks
                     particle_px[i] = x;
                     particle_py[i] = y;
                     
-                    double random = rand.NextDouble() * (2.0 * 3.14);
+                    double angle = rand.NextDouble() * (2.0 * 3.14);
                     double randomSpeed = rand.NextDouble();
-                    particle_velocityX[i] = Math.Sin(random) * (randomSpeed);
-                    particle_velocityY[i] = Math.Cos(random) * (randomSpeed);
+                    particle_velocityX[i] = Math.Sin(angle) * (randomSpeed);
+                    particle_velocityY[i] = Math.Cos(angle) * (randomSpeed);
 
                     bit_l[i] = (uint)(rand.NextDouble() * 100) + 100;
                     bit_p[i] = (uint)(rand.NextDouble() * 3);
@@ -146,11 +146,11 @@ namespace Fireworks
             base.Update(gameTime);
         }
 
-        void bit_set(uint i, uint j, uint k)
+        void bit_set(uint x, uint y, uint color)
         {
-            uint loc = i + j * m_nAppX;
+            uint loc = x + y * m_nAppX;
             if (loc < pix0.Length)
-                pix0[loc] = k;
+                pix0[loc] = color;
         }
 
         void RenderParticles()
@@ -197,9 +197,9 @@ namespace Fireworks
                         }
                         else if ((int)(rand.NextDouble() * 20) == 0) // do trail
                         {
-                            uint rn = (uint)(rand.NextDouble() * 2);
-                            uint rn1 = (uint)(rand.NextDouble() * 5);
-                            bit_set(bit_sx[i] + rn, bit_sy[i] + rn1, 0xffffffff); // white in hex
+                            uint jitterX = (uint)(rand.NextDouble() * 2);
+                            uint jitterY = (uint)(rand.NextDouble() * 5);
+                            bit_set(bit_sx[i] + jitterX, bit_sy[i] + jitterY, 0xffffffff); // white in hex
                         }
                         break;
                     default:
