@@ -34,10 +34,10 @@ namespace Fireworks
 
         uint[] bit_sx;
         uint[] bit_sy;  
-        uint[] bit_l;
-        uint[] bit_f;
-        uint[] bit_p;
-        uint[] bit_c;
+        uint[] bit_life;
+        uint[] bit_state;
+        uint[] bit_pattern;
+        uint[] bit_color;
 
         Texture2D[] tex;
         int curTex = 0;
@@ -64,10 +64,10 @@ namespace Fireworks
 
             bit_sx = new uint[particles];
             bit_sy = new uint[particles];
-            bit_l = new uint[particles];
-            bit_f = new uint[particles];
-            bit_p = new uint[particles];
-            bit_c = new uint[particles];
+            bit_life = new uint[particles];
+            bit_state = new uint[particles];
+            bit_pattern = new uint[particles];
+            bit_color = new uint[particles];
 
             base.Initialize();
         }
@@ -77,7 +77,7 @@ namespace Fireworks
             uint count = 0;
             for (int i = 0; i < particles; i++)
             {
-                if (bit_f[i] == 0)
+                if (bit_state[i] == 0)
                 {
                     particle_px[i] = x;
                     particle_py[i] = y;
@@ -87,13 +87,13 @@ namespace Fireworks
                     particle_velocityX[i] = Math.Sin(angle) * (randomSpeed);
                     particle_velocityY[i] = Math.Cos(angle) * (randomSpeed);
 
-                    bit_l[i] = (uint)(rand.NextDouble() * 100) + 100;
-                    bit_p[i] = (uint)(rand.NextDouble() * 3);
-                    bit_c[i] = color;
+                    bit_life[i] = (uint)(rand.NextDouble() * 100) + 100;
+                    bit_pattern[i] = (uint)(rand.NextDouble() * 3);
+                    bit_color[i] = color;
                 
                     bit_sx[i] = (uint)x;
                     bit_sy[i] = m_nAppYOffGround;
-                    bit_f[i] = 2;
+                    bit_state[i] = 2;
                 
                     if (++count == bit_max)
                     {
@@ -157,21 +157,21 @@ namespace Fireworks
         {
             for (int i = 0; i < particles; i++)
             {
-                switch (bit_f[i])
+                switch (bit_state[i])
                 {
                     case 1: // explosion
                         particle_velocityY[i] += rand.NextDouble() / 50;
                         particle_px[i] += particle_velocityX[i];
                         particle_py[i] += particle_velocityY[i];                        
-                        bit_l[i]--;
+                        bit_life[i]--;
 
-                        if (bit_l[i] == 0 || particle_px[i] < 0 || particle_py[i] < 0
+                        if (bit_life[i] == 0 || particle_px[i] < 0 || particle_py[i] < 0
                             || particle_px[i] > m_nAppX || particle_py[i] > (m_nAppY - 3))
                         {
-                            bit_c[i] = 0xff000000;
-                            bit_f[i] = 0;
+                            bit_color[i] = 0xff000000;
+                            bit_state[i] = 0;
                         }
-                        else switch (bit_p[i])
+                        else switch (bit_pattern[i])
                             {
                                 case 0: // rain
                                     if ((uint)(rand.NextDouble() * 2) == 0)
@@ -181,7 +181,7 @@ namespace Fireworks
                                     break;
                                 case 1: // normal
                                 case 2: // expl
-                                    bit_set((uint)particle_px[i], (uint)particle_py[i], bit_c[i]);
+                                    bit_set((uint)particle_px[i], (uint)particle_py[i], bit_color[i]);
                                     break;
                                 default:
                                     break;
@@ -193,7 +193,7 @@ namespace Fireworks
                         // reached max height
                         if (bit_sy[i] <= particle_py[i])
                         {
-                            bit_f[i] = 1;
+                            bit_state[i] = 1;
                         }
                         else if ((int)(rand.NextDouble() * 20) == 0) // do trail
                         {
