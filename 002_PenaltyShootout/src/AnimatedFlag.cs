@@ -49,7 +49,7 @@ namespace PenaltyShootout
             vb.SetData(vertices);
 
             ushort[] indices = new ushort[31 * 15 * 6];
-            int ib = 0;
+            int count = 0;
             int p0, p1, p2, p3;
             // 31 * 15 quads
             for (i = 0; i < 15; i++)
@@ -60,12 +60,12 @@ namespace PenaltyShootout
                     p1 = j + 1 + (i * 32);
                     p2 = j + ((i + 1) * 32);
                     p3 = j + 1 + ((i + 1) * 32);
-                    indices[ib++] = (ushort)p0;
-                    indices[ib++] = (ushort)p1;
-                    indices[ib++] = (ushort)p2;
-                    indices[ib++] = (ushort)p1;
-                    indices[ib++] = (ushort)p3;
-                    indices[ib++] = (ushort)p2;
+                    indices[count++] = (ushort)p0;
+                    indices[count++] = (ushort)p1;
+                    indices[count++] = (ushort)p2;
+                    indices[count++] = (ushort)p1;
+                    indices[count++] = (ushort)p3;
+                    indices[count++] = (ushort)p2;
                 }
             }
             this.ib = new IndexBuffer(Game.GraphicsDevice, IndexElementSize.SixteenBits,
