@@ -130,17 +130,17 @@ namespace PenaltyShootout
 
             // The loops run columns + 1 by rows + 1 so that points land on both edges of the box;
             // 2 rows and 3 columns give 12 balloons.
-            for (int y = 0; y < columns + 1; y++)
+            for (int column = 0; column < columns + 1; column++)
             {
-                for (int x = 0; x < rows + 1; x++)
+                for (int row = 0; row < rows + 1; row++)
                 {
                     var noise = 0.4f;
 
                     // Each point is jittered by up to 40% of a cell, so edge balloons can sit
                     // outside the box; with X from 0 to 30 and 3 columns, column 2 lands between
                     // 16 and 24.
-                    var nx = bbox.Min.X + (columnWidth * y) + rnd.NextFloat(-noise, noise) * columnWidth;
-                    var nz = bbox.Min.Z + (rowLength * x) + rnd.NextFloat(-noise, noise) * rowLength;
+                    var nx = bbox.Min.X + (columnWidth * column) + rnd.NextFloat(-noise, noise) * columnWidth;
+                    var nz = bbox.Min.Z + (rowLength * row) + rnd.NextFloat(-noise, noise) * rowLength;
                     var ny = rnd.NextFloat(bbox.Min.Y, bbox.Max.Y);
 
                     // Chooses -1 or 1 with equal odds, so each balloon starts bobbing either down
@@ -159,9 +159,9 @@ namespace PenaltyShootout
                         bsphere = new BoundingSphere(new Vector3(nx, ny, nz), 1f)
                     };
                     
-                    var colour = rnd.Next(0, colors.Length);
+                    var colourIndex = rnd.Next(0, colors.Length);
 
-                    balloons[colors[colour]].Add(balloon);
+                    balloons[colors[colourIndex]].Add(balloon);
                 }
             }
         }
