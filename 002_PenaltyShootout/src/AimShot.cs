@@ -168,8 +168,7 @@ namespace PenaltyShootout
             {
                 // Reads CameraPosition again, so the direction always matches the current ball
                 // position.
-                Vector3 cameraDir = LookAtPosition - CameraPosition;
-                return cameraDir;
+                return LookAtPosition - CameraPosition;
             }
         }
 
@@ -187,7 +186,7 @@ namespace PenaltyShootout
         {
             // The camera moves at speed 2 while aiming at the goal and is held still while looking
             // at the ball.
-            get { return LookAtGoal ? (float)2 : 0; }
+            get { return LookAtGoal ? 2f : 0; }
         }
 
         public Camera.TweenType TweenRotation
