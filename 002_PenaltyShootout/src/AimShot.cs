@@ -74,30 +74,30 @@ namespace PenaltyShootout
             ball.Position = location;
         }
 
-        public void MoveBy(Vector3 location)
+        public void MoveBy(Vector3 offset)
         {
             float deltaX = 0, deltaZ = 0;
             // Tilts the ball by π/16 toward the direction of movement, with each axis chosen only
             // by the sign of the step.
             const float maxRotation = MathHelper.PiOver4 / 4.0f;
-            if (location.Z < 0)
+            if (offset.Z < 0)
             {
                 deltaZ = -maxRotation;
             }
-            else if (location.Z > 0)
+            else if (offset.Z > 0)
             {
                 deltaZ = maxRotation;
             }
-            if (location.X < 0)
+            if (offset.X < 0)
             {
                 deltaX = maxRotation;
             }
-            else if (location.X > 0)
+            else if (offset.X > 0)
             {
                 deltaX = -maxRotation;
             }
             ball.Orientation = Matrix.CreateRotationZ(deltaX) * Matrix.CreateRotationX(deltaZ);
-            MoveTo(ball.Position + location);
+            MoveTo(ball.Position + offset);
         }
 
         public float GetRotation()
