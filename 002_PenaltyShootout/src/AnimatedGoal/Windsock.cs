@@ -194,10 +194,10 @@ namespace AnimatedGoal
                 }
             }
 
-            for (int i1 = 0; i1 < numSections; i1++)
+            for (int section = 0; section < numSections; section++)
             {
-                int curr = numSections + i1;
-                int next = numSections + ((i1 + 1) % numSections);
+                int curr = numSections + section;
+                int next = numSections + ((section + 1) % numSections);
 
                 constraints[index] = new Constraint
                 {
@@ -208,10 +208,10 @@ namespace AnimatedGoal
                 index++;
             }
 
-            for (int i1 = vertices.Length - numSections; i1 < vertices.Length - 1; i1++)
+            for (int vertex = vertices.Length - numSections; vertex < vertices.Length - 1; vertex++)
             {
-                int curr = i1;
-                int next = i1 + 1;
+                int curr = vertex;
+                int next = vertex + 1;
                 constraints[index] = new Constraint
                 {
                     index0 = curr,
@@ -223,9 +223,9 @@ namespace AnimatedGoal
 
             postConstraints = new Dictionary<int, Vector3>();
 
-            for (int i1 = 0; i1 < numSections; i1  += 3)
+            for (int section = 0; section < numSections; section  += 3)
             {
-                postConstraints[i1] = vertices[i1].Position;
+                postConstraints[section] = vertices[section].Position;
             }
 
             base.Initialize();
