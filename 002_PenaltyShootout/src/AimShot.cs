@@ -68,7 +68,7 @@ namespace PenaltyShootout
                 location.Y = box.Max.Y;
             if (location.Z > box.Max.Z)
                 location.Z = box.Max.Z;
-            float ballRadius = 0.17f;
+            float ballRadius = Ball.HeightOnGround;
             if (location.Y < ballRadius)
                 location.Y = ballRadius;
             ball.Position = location;
