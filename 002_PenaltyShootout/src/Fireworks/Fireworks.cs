@@ -105,7 +105,7 @@ namespace Fireworks
 
         public void AddFirework()
         {
-            AddFirework(rand.Next(0, 64), rand.Next(0, 64));
+            AddFirework(rand.Next(0, (int)m_nAppX), rand.Next(0, (int)m_nAppY));
         }
 
         public void AddFirework(int x, int y)
@@ -131,7 +131,7 @@ namespace Fireworks
             {
                 tex[i] = new Texture2D(GraphicsDevice, (int)m_nAppX, (int)m_nAppY);
             }
-            renderTarget = new RenderTarget2D(GraphicsDevice, 64, 64, false, 
+            renderTarget = new RenderTarget2D(GraphicsDevice, (int)m_nAppX, (int)m_nAppY, false, 
                 SurfaceFormat.Color, DepthFormat.Depth24Stencil8);
             pix0 = new uint[pixls];           
             for (int i = 0; i < pixls; i++)
@@ -217,7 +217,7 @@ namespace Fireworks
             GraphicsDevice.SetRenderTarget(renderTarget);
             GraphicsDevice.Clear(Color.Black);
             spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, fadeEffect);
-            spriteBatch.Draw(tex[curTex], new Rectangle(0, 0, 64, 64), Color.White);
+            spriteBatch.Draw(tex[curTex], new Rectangle(0, 0, (int)m_nAppX, (int)m_nAppY), Color.White);
             spriteBatch.End();
             GraphicsDevice.SetRenderTarget(null);
 
