@@ -38,7 +38,7 @@ namespace PenaltyShootout
         public Credits(Game game)
             : base(game)
         {
-            DrawOrder = 5;
+            DrawOrder = Lutas.ZOrder.Credits;
         }
 
         public override void Initialize()

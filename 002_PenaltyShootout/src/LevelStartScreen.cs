@@ -138,7 +138,7 @@ namespace PenaltyShootout
 
             // Draw text
             spriteBatch.Draw(texLevel, new Rectangle(415, 30, 150, 150), Color.White);
-            TextDrawer.DrawText(spriteBatch, titleFont, title, new Rectangle(startX+10, 100, medalStartPosition, 70), TextHorizontalAlignment.Left, TextVerticalAlignment.Top, Color.Black);
+            TextDrawer.DrawText(spriteBatch, titleFont, title, new Rectangle(startX+10, 100, 280, 70), TextHorizontalAlignment.Left, TextVerticalAlignment.Top, Color.Black);
             TextDrawer.DrawText(spriteBatch, font, description, new Rectangle(startX+10, 170, 250, 100), TextHorizontalAlignment.Left, TextVerticalAlignment.Top, Color.Black);
 
             // Rank texture

@@ -185,7 +185,7 @@ namespace PenaltyShootout
             textHeightDifference = height;
             buyMenuCoords = buyMenuPos;
 
-            this.DrawOrder = 100;
+            this.DrawOrder = ZOrder.PauseMenu;
         }
 
         public override void Initialize()

@@ -190,7 +190,7 @@ namespace PenaltyShootout
             textHeightDifference = height;
             buyMenuCoords = buyMenuPos;
             // A draw order of 100 places the menu after components with lower draw order.
-            DrawOrder = 100;
+            DrawOrder = ZOrder.PauseMenu;
         }
 
         public override void Initialize()
